@@ -1,0 +1,109 @@
+using AndroidX.Core.App;
+
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.App;
+
+using Xamarin.Forms;
+using NorsaVo.Services;
+using Plugin.CurrentActivity;
+
+[assembly: Dependency(typeof(NorsaVo.Droid.Permissions))]
+namespace NorsaVo.Droid
+{
+  /// <summary>
+  /// Microphone access is checked and requested only on TV devices. Exact alarms need a runtime
+  /// check only from API 31.
+  /// </summary>
+  public class Permissions : IPermissions
+  {
+    //
+    // Access is permitted only for TV
+    //
+    public const int REQUEST_RECORD_AUDIO_PERMISSION = 1006;
+    /// <summary>
+    /// Request codes 1006 and 1008 let the activity's permission-result callback tell the two
+    /// requests apart.
+    /// </summary>
+    const string recordAudioRermissionCode = Android.Manifest.Permission.RecordAudio;
+    //
+    public const int REQUEST_SCHEDULE_EXACT_ALARM_PERMISSION = 1008;
+    const string exactAlarmPermissionCode = "android.permission.SCHEDULE_EXACT_ALARM";
+    //
+    public bool HasRecordAudioPermission()
+    {
+      // Runtime permissions start at API 23. Non-TV devices never use the microphone, so both
+      // cases count as granted.
+      if (!MainActivity.IsTV || (int)Build.VERSION.SdkInt < 23) return true;
+      return HasPermission(recordAudioRermissionCode);
+    }
+    //
+    public bool ShouldShowRecordAudioPermissionRationale()
+    {
+      // The rationale is never shown where the permission counts as granted above.
+      if (!MainActivity.IsTV || (int)Build.VERSION.SdkInt < 23) return false;
+      return ShouldShowRequestPermissionRationale(recordAudioRermissionCode);
+    }
+    //
+    public void RequestRecordAudioPermission()
+    {
+      // Does nothing if the device is not a TV, the permission is already granted, or the API is
+      // below 23.
+      if (MainActivity.IsTV && !HasPermission(recordAudioRermissionCode) &&
+        (int)Build.VERSION.SdkInt >= 23)
+      {
+        string[] permissions = { recordAudioRermissionCode };
+        RequestPermission(permissions, REQUEST_RECORD_AUDIO_PERMISSION);
+      }
+    }
+    //
+    public bool HasSheduleExactAlarmPermission()
+    {
+      // Below API 31 exact alarms need no permission, so this reports true.
+      if ((int)Build.VERSION.SdkInt < 31) return true;
+      return HasPermission(exactAlarmPermissionCode);
+    }
+    //
+    public bool ShouldShowSheduleExactAlarmPermissionRationale()
+    {
+      if ((int)Build.VERSION.SdkInt < 31) return false;
+      return ShouldShowRequestPermissionRationale(exactAlarmPermissionCode);
+    }
+    //
+    public void RequestSheduleExactAlarmPermission()
+    {
+      // Does nothing if already granted or below API 31.
+      if (!HasPermission(exactAlarmPermissionCode) &&
+        (int)Build.VERSION.SdkInt >= 31)
+      {
+        string[] permissions = { exactAlarmPermissionCode };
+        RequestPermission(permissions, REQUEST_SCHEDULE_EXACT_ALARM_PERMISSION);
+      }
+    }
+    //
+    bool HasPermission(string permission)
+    {
+      // Uses the foreground activity from Plugin.CurrentActivity. With no current activity this
+      // dereferences null and throws.
+      Activity activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+      var result = activity.PackageManager.CheckPermission(permission, activity.PackageName) == Permission.Granted;
+      return result;
+    }
+    //
+    bool ShouldShowRequestPermissionRationale(string permission)
+    {
+      Activity activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+      bool result = ActivityCompat.ShouldShowRequestPermissionRationale(activity, permission);
+      return result;
+    }
+    //
+    void RequestPermission(string[] permissions, int code)
+    {
+      Activity activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+      // The user's answer arrives asynchronously in the activity's permission-result callback with
+      // the given request code.
+      ActivityCompat.RequestPermissions(activity, permissions, code);
+    }
+  }
+}
