@@ -4,6 +4,7 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Button), typeof(NorsaVo.Droid.FocusButtonRenderer))]
 namespace NorsaVo.Droid
 {
     /// <summary>

@@ -4,70 +4,38 @@ using Android.App;
 using Android.Content.PM;
 using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 using Android.OS;
 using Android.Content;
-using Android.Gms.Common;
-using Firebase;
-using Firebase.Messaging;
 using System.Threading.Tasks;
 using Sunny;
-using Sunny.Features;
-using Javax.Crypto;
-using Javax.Crypto.Spec;
 using Android.Media;
 using AndroidX.Core.App;
-using AndroidX.MediaRouter.Media;
 using Xamarin.Forms;
 using Plugin.CurrentActivity;
 using Plugin.FirebasePushNotification;
-using Google.Android.Play.Core.Review;
-using Google.Android.Play.Core.Review.Testing;
-using Google.Android.Play.Core.Common;
 using System.Net.Http;
-using Android.Preferences;
-using Google.Android.Play.Core.AppUpdate.Testing;
 using Android.Gms.Auth.Api.SignIn;
-using Android.Gms.Common.Apis;
 using Android.Gms.Auth.Api;
 using Android.Speech;
 using AndroidX.Leanback.Widget;
 using Android.Content.Res;
-using AndroidX.Leanback.App;
 using Android.Provider;
-using AndroidX.AppCompat.App;
-using Android.Preferences;
 using Java.Util;
-using Localization;
-using Plugin.StoreReview;
 using NorsaVo;
 using NorsaVo.Views;
 using Xam.Forms.VideoPlayer.Android;
 using Xamarin.Forms.Platform.Android;
-using AndroidX.Lifecycle;
-using Android.Bluetooth;
-using Android.Hardware;
-using static Android.Hardware.SensorManager;
-using Android.Icu.Text;
 using FormsControls.Droid;
-using Sunny.Adverts;
 using Xamarin.Forms;
 using Xam.Droid.SimpleMediaPlayer;
 using Xam.Droid.Media3.SimpleExoPlayer;
 using SunnyLiht.Droid.Services;
 using NorsaVo.Droid.Services;
 using NorsaVo.Services;
-using NorsaVo.TV.MyShows;
-using NorsaVo.TV.MyShows.Models;
-using NorsaVo.TV.MediaHub;
-using XFInAppBilling;
-using Sunny.Base;
 using Sunny.Droid;
 using Android.Runtime;
-using Android.Media.Session;
-using JobDispatcher = NorsaVo.Services.JobDispatcher;
 
-
+[assembly: Dependency(typeof(NorsaVo.Droid.LocalNotificationManager))]
 namespace NorsaVo.Droid
 {
     /// <summary>
@@ -206,9 +174,9 @@ namespace NorsaVo.Droid
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            // These four handlers see results only while Sunny.Current is set. The others always
+            // These four handlers see results only while App.Current is set. The others always
             // get every result.
-            if (Sunny.Current != null)
+            if (App.Current != null)
             {
                 FilePicker.OnActivityResult(requestCode, resultCode, data);
                 FileNamePicker.OnActivityResult(requestCode, resultCode, data);

@@ -1,5 +1,6 @@
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NorsaVo.Droid.OSInfo))]
 namespace NorsaVo.Droid
 {
   public class OSInfo : NorsaVo.Services.IOSInfo

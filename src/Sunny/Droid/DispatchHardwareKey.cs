@@ -1,6 +1,7 @@
 using NorsaVo.Services;
 using static NorsaVo.Views.PhysKeyContentPage;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Sunny.Droid.DispatchHardwareKey))]
 namespace Sunny.Droid
 {
     /// <summary>

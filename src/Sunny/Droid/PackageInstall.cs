@@ -7,7 +7,6 @@ using static Android.App.Application;
 using NorsaVo.Services;
 using Java.IO;
 using Uri = Android.Net.Uri;
-using Environment = Android.OS.Environment;
 using Result = Android.App.Result;
 using AndroidX.Core.Content;
 using System.Collections.Generic;
@@ -15,6 +14,7 @@ using Android.Views;
 using Android.Content.PM;
 using Android.Gms.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Sunny.Droid.PackageInstall))]
 namespace Sunny.Droid
 {
     /// <summary>

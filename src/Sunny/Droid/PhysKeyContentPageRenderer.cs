@@ -2,12 +2,12 @@ using Android.Content;
 using Android.Runtime;
 using Android.Views;
 using Java.Lang;
-using NorsaVo.CustomControls;
 using NorsaVo.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using static NorsaVo.Views.PhysKeyContentPage;
 
+[assembly: ExportRenderer(typeof(PhysKeyContentPage), typeof(Sunny.Droid.PhysKeyContentPageRenderer))]
 namespace Sunny.Droid
 {
     /// <summary>

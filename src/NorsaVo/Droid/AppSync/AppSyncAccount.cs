@@ -8,7 +8,6 @@ using Android.Accounts;
 
 using Java.Interop;
 
-using Android.Media.TV;
 
 namespace NorsaVo.Droid.AppSync
 {

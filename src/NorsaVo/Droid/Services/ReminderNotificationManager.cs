@@ -2,10 +2,10 @@ using System;
 using Android.App;
 using Android.Content;
 using Plugin.FirebasePushNotification;
-using Plugin.FirebasePushNotification.Abstractions;
 using NorsaVo.Services;
 using Context = Android.Content.Context;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NorsaVo.Droid.Services.ReminderNotificationManager))]
 namespace NorsaVo.Droid.Services
 {
     public class ReminderNotificationManager : IReminderNotificationManager
@@ -37,7 +37,7 @@ namespace NorsaVo.Droid.Services
             // Intents without extras are skipped before the sound-reminder check.
             if (intent?.Extras != null)
             {
-                if (!ReminderNotification.IsSoundReminderNotification(intent))
+                if (!SoundReminderService.IsSoundReminderNotification(intent))
                     return;
 
                 // Dropped silently if no manager exists yet or no handler is set.

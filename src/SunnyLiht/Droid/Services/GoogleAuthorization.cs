@@ -12,9 +12,9 @@ using System.Threading.Tasks;
 using static Android.Gms.Auth.Api.SignIn.GoogleSignInOptions;
 using Application = Android.App.Application;
 using Exception = System.Exception;
-using Math = Java.Lang.Math;
 using Task = System.Threading.Tasks.Task;
 
+[assembly: Xamarin.Forms.Dependency(typeof(SunnyLiht.Droid.Services.GoogleAuthorization))]
 namespace SunnyLiht.Droid.Services
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Content.Res;
-using Android.Graphics.Drawables;
 
 using Java.Lang;
 using AndroidX.Leanback.Widget;

@@ -1,0 +1,7 @@
+namespace NorsaVo.Services
+{
+    public interface IOSInfo
+    {
+        int Version { get; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace NorsaVo.Services
+{
+    public enum InAppUpdateStatus
+    {
+        Failed,
+        FlexibleUpdateAvailable,
+        UpToDate
+    }
+
+    /// <summary>
+    /// Gets the status of the update check and, where there is one, an error message.
+    /// </summary>
+    public delegate void InAppUpdateStatusCallback(InAppUpdateStatus status, string error);
+}
