@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using Android.App;
+using Com.Google.Android.Play.Core.Appupdate;
+using NorsaVo.Services;
+using Sunny.Droid;
+using Xamarin.Forms;
+using Xunit;
+
+namespace NorsaVo.Droid.Tests
+{
+    public class UpdateAndInstallTests
+    {
+        const string Package = "/data/user/0/com.prirarel.NorsaVo/files/update.apk";
+
+        [Fact]
+        public void Launch_StartsTheImmediateUpdateFlowOnlyWhenAnUpdateIsAvailable()
+        {
+            Assert.Empty(TestHost.Start().StartedForResult);
+
+            var host = TestHost.Start(h => h.MakeUpdateAvailable(42));
+
+            var flow = host.StartedForResult.Single();
+            Assert.Equal((InAppUpdateService.REQUEST_APP_UPDATE, (Activity)host.Activity), (flow.RequestCode, flow.Activity));
+            host.AnswerActivity(flow.RequestCode, Result.Canceled);
+            Assert.Contains("log E/NorsaVo: InAppUpdateService.OnActivityResult(), update not made: 'Canceled'", host.Output);
+        }
+
+        [Fact]
+        public void UpdateListener_ReportsUpToDateFlexibleUpdateAvailableOrFailed()
+        {
+            var host = TestHost.Start();
+            var statuses = new List<InAppUpdateStatus>();
+            var manager = AppUpdateManagerFactory.Create(host.Activity);
+            var listener = new AppUpdateSuccessListener(manager, host.Activity, 1, null, (status, error) => statuses.Add(status), false);
+
+            manager.AppUpdateInfo.AddOnSuccessListener(listener);
+            host.MakeUpdateAvailable(42);
+            manager.AppUpdateInfo.AddOnSuccessListener(listener);
+            listener.OnSuccess(null);
+
+            Assert.Equal(new[] { InAppUpdateStatus.UpToDate, InAppUpdateStatus.FlexibleUpdateAvailable, InAppUpdateStatus.Failed }, statuses);
+            Assert.Empty(host.StartedForResult);
+        }
+
+        [Fact]
+        public void Install_StartsTheInstallerWithAContentUriItMayRead()
+        {
+            var host = TestHost.Start();
+            var install = DependencyService.Get<IPackageInstall>();
+
+            Assert.True(install.Install(Package));
+
+            var started = host.StartedForResult.Single();
+            Assert.Equal((1006, "content://com.prirarel.NorsaVo.fileProvider/root" + Package), (started.RequestCode, started.Intent.Data.ToString()));
+            Assert.Equal(("com.android.packageinstaller", started.Intent.Data), host.UriGrants.Single());
+            host.HasInstaller = false;
+            Assert.False(install.Install(Package));
+        }
+
+        [Theory]
+        [InlineData(Result.Ok, PackageInstallStatus.Success)]
+        [InlineData(Result.Canceled, PackageInstallStatus.Failed)]
+        [InlineData(Result.FirstUser, PackageInstallStatus.Missing)]
+        public void InstallerResult_ReachesTheHandlerThroughMainActivity(Result result, PackageInstallStatus expected)
+        {
+            var host = TestHost.Start();
+            var install = DependencyService.Get<IPackageInstall>();
+            PackageInstallStatus? status = null;
+            install.Init(s => status = s);
+            install.Install(Package);
+
+            host.AnswerActivity(1006, result);
+
+            Assert.Equal(expected, status);
+        }
+    }
+}
