@@ -21,8 +21,8 @@ namespace Android.Media
             void OnAudioFocusChange(AudioFocus focusChange);
         }
 
-        public int GetStreamVolume(Stream streamType) => 7;
-        public int GetStreamMaxVolume(Stream streamType) => 15;
+        public int GetStreamVolume(Stream streamType) => Host.Current.MusicVolume;
+        public int GetStreamMaxVolume(Stream streamType) => Host.Current.MaxMusicVolume;
     }
 
     public class SoundPool : Java.Lang.Object

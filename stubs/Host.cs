@@ -34,6 +34,8 @@ namespace StandIn
         public bool NightMode;
         public bool HasRecognizer = true;
         public bool HasInstaller = true;
+        public int MusicVolume = 7;
+        public int MaxMusicVolume = 15;
         public readonly HashSet<string> Granted = new HashSet<string>();
         public readonly HashSet<string> Denied = new HashSet<string>();
         public readonly string FilesDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid())).FullName;

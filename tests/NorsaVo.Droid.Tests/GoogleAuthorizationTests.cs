@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Android.Accounts;
 using Android.App;
@@ -22,38 +23,38 @@ namespace NorsaVo.Droid.Tests
         /// <summary>
         /// Signs in through the sign-in activity, where the person picks the account.
         /// </summary>
-        static GoogleAuthorizationInfo SignIn(Host host, IGoogleAuthorization google, string email = "ann@example.com")
+        static Task<GoogleAuthorizationInfo> SignIn(Host host, IGoogleAuthorization google, string email = "ann@example.com")
         {
             var signIn = google.SignIn();
             var started = host.StartedForResult.Single(s => s.RequestCode == 10011);
             host.AnswerActivity(10011, Result.Ok, host.SignInResult(started.Intent, email, "Ann Lee", "Ann", "Lee"));
-            return signIn.Result;
+            return signIn;
         }
 
         [Fact]
-        public void SignIn_StartsTheSignInActivityOnce_ThenReturnsTheAccountWithoutUi()
+        public async Task SignIn_StartsTheSignInActivityOnce_ThenReturnsTheAccountWithoutUi()
         {
             var host = TestHost.Start();
             Assert.Null(Google.GetLastSigned());
 
-            var info = SignIn(host, Google);
+            var info = await SignIn(host, Google);
 
             Assert.Equal(("ann@example.com", "Ann Lee", "Ann", "Lee"), (info.Email, info.DisplayName, info.GivenName, info.FamilyName));
             Assert.StartsWith("id-", Google.Token);
-            Assert.Equal("ann@example.com", Google.SignIn().Result.Email);
+            Assert.Equal("ann@example.com", (await Google.SignIn()).Email);
             Assert.Empty(host.StartedForResult);
         }
 
         [Fact]
-        public void AuthCodeClient_GetsTheServerAuthCodeThatALaterSignInKeeps()
+        public async Task AuthCodeClient_GetsTheServerAuthCodeThatALaterSignInKeeps()
         {
             var host = TestHost.Start();
             var google = Google.CreateGoogleSignInClientWithAuthCode();
 
-            SignIn(host, google);
+            await SignIn(host, google);
             string code = google.ServerAuthCode;
             Google.SignOut();
-            SignIn(host, Google);
+            await SignIn(host, Google);
 
             Assert.StartsWith("code-", code);
             Assert.Equal(code, Google.ServerAuthCode);
@@ -62,18 +63,18 @@ namespace NorsaVo.Droid.Tests
         [Theory]
         [InlineData(Result.Canceled, "12501: SIGN_IN_CANCELLED")]
         [InlineData(Result.FirstUser, "Operation failed!")]
-        public void SignIn_FailsWhenTheSignInActivityReturnsNoAccount(Result result, string message)
+        public async Task SignIn_FailsWhenTheSignInActivityReturnsNoAccount(Result result, string message)
         {
             var host = TestHost.Start();
             var signIn = Google.SignIn();
 
             host.AnswerActivity(10011, result);
 
-            Assert.Equal(message, Assert.Throws<AggregateException>(() => signIn.Wait()).InnerException.Message);
+            Assert.Equal(message, (await Assert.ThrowsAnyAsync<Exception>(() => signIn)).Message);
         }
 
         [Fact]
-        public void SilentSignIn_NeedsASignedInAccount_SignOutEndsIt_SyncRunsSyncAction()
+        public async Task SilentSignIn_NeedsASignedInAccount_SignOutEndsIt_SyncRunsSyncAction()
         {
             var host = TestHost.Start();
             var google = Google;
@@ -86,7 +87,7 @@ namespace NorsaVo.Droid.Tests
 
             google.SilentSignIn();
             Assert.Equal("4: SIGN_IN_REQUIRED", failure);
-            SignIn(host, google);
+            await SignIn(host, google);
             string token = google.Token;
             google.SilentSignIn();
             google.SignOut();
@@ -100,10 +101,10 @@ namespace NorsaVo.Droid.Tests
         [Theory]
         [InlineData("ann@example.com", "ann@example.com")]
         [InlineData(null, "Ann Lee")]
-        public void Launch_WhenSignedInAddsTheSyncAccountThatTheSyncHelpersUse(string email, string accountName)
+        public async Task Launch_WhenSignedInAddsTheSyncAccountThatTheSyncHelpersUse(string email, string accountName)
         {
             var host = TestHost.Start();
-            SignIn(host, Google, email);
+            await SignIn(host, Google, email);
             string token = Google.Token;
             host.Finish();
 
