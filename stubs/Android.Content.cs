@@ -80,6 +80,7 @@ namespace Android.Content
         public Intent PutStringArrayListExtra(string name, IList<string> value) { extras.Put(name, value); return this; }
 
         public string GetStringExtra(string name) => extras.Get(name) as string;
+        public int GetIntExtra(string name, int defaultValue) => extras.Get(name) is int value ? value : defaultValue;
         public long GetLongExtra(string name, long defaultValue) => extras.Get(name) is long value ? value : defaultValue;
         public IList<string> GetStringArrayListExtra(string name) => extras.Get(name) as IList<string>;
         internal object GetExtra(string name) => extras.Get(name);
@@ -122,8 +123,7 @@ namespace Android.Content
 
         static SyncSettings Settings(Account account, string authority)
         {
-            var key = $"{account.Type}/{account.Name}/{authority}";
-            if (!Host.Current.Syncs.TryGetValue(key, out var settings)) Host.Current.Syncs[key] = settings = new SyncSettings();
+            if (!Host.Current.Syncs.TryGetValue((account, authority), out var settings)) Host.Current.Syncs[(account, authority)] = settings = new SyncSettings();
             return settings;
         }
 
@@ -131,10 +131,7 @@ namespace Android.Content
         public static bool IsSyncPending(Account account, string authority) => false;
         public static void AddPeriodicSync(Account account, string authority, Bundle extras, long pollFrequency) => Settings(account, authority).PeriodSeconds = pollFrequency;
         public static void SetIsSyncable(Account account, string authority, int syncable) => Settings(account, authority).Syncable = syncable;
-        public static int GetIsSyncable(Account account, string authority) => Settings(account, authority).Syncable;
         public static void SetSyncAutomatically(Account account, string authority, bool sync) => Settings(account, authority).Automatic = sync;
-        public static bool GetSyncAutomatically(Account account, string authority) => Settings(account, authority).Automatic;
-        public static long? GetPeriodicSync(Account account, string authority) => Settings(account, authority).PeriodSeconds;
     }
 }
 

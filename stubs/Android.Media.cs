@@ -74,26 +74,36 @@ namespace Android.Media
         public void Resume(int streamId) { if (StreamOf(streamId).State == "paused") StreamOf(streamId).State = "playing"; }
         public void Stop(int streamId) => StreamOf(streamId).State = "stopped";
         public void SetVolume(int streamId, float leftVolume, float rightVolume) => StreamOf(streamId).Volume = leftVolume;
-        public void Release() => streams.ForEach(s => s.State = "stopped");
+        public void Release() => streams.FindAll(s => s.State != "stopped").ForEach(s => s.State = "released");
     }
 
     /// <summary>
-    /// Plays a raw resource once and reports completion through the main looper.
+    /// Plays a raw WAV resource once and reports completion through the main looper when the
+    /// length of its data has played.
     /// </summary>
     public class MediaPlayer : Java.Lang.Object
     {
         Host.Sound sound;
+        long duration;
         public event EventHandler Completion;
 
-        public static MediaPlayer Create(Context context, int resid) =>
-            Content.Res.Resources.File(resid) == null ? null : new MediaPlayer { sound = new Host.Sound { Name = Content.Res.Resources.Lookup(resid).Name, Volume = 1 } };
+        public static MediaPlayer Create(Context context, int resid)
+        {
+            if (!(Content.Res.Resources.File(resid) is string file)) return null;
+            var wav = System.IO.File.ReadAllBytes(file);
+            return new MediaPlayer
+            {
+                sound = new Host.Sound { Name = Content.Res.Resources.Lookup(resid).Name, Volume = 1 },
+                duration = (wav.Length - 44) * 1000L / BitConverter.ToInt32(wav, 28),
+            };
+        }
 
         public void Start()
         {
             sound.State = "playing";
             Host.Current.Sounds.Add(sound);
             Host.Current.Show($"sound {sound.Name} playing");
-            Host.Current.Post(0, () => { sound.State = "completed"; Completion?.Invoke(this, EventArgs.Empty); });
+            Host.Current.Post(duration, () => { sound.State = "completed"; Completion?.Invoke(this, EventArgs.Empty); });
         }
 
         public void Release() { }

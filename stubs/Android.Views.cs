@@ -77,6 +77,11 @@ namespace Android.Views
 
         protected virtual void OnFocusChanged(bool gainFocus) { }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (IsFocused) Host.Current.Focused = null;
+        }
+
         public virtual bool DispatchKeyEvent(KeyEvent e) =>
             e.Action == KeyEventActions.Down ? OnKeyDown(e.KeyCode, e) : OnKeyUp(e.KeyCode, e);
 

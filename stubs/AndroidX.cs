@@ -1,6 +1,7 @@
 // Stand-in for the AndroidX libraries the app calls: Core (NotificationCompat, ActivityCompat,
 // FileProvider), Media (audio attributes and focus) and Leanback's SearchBar listeners.
 using System.Linq;
+using System.Xml.Linq;
 
 using Android.App;
 using Android.Content;
@@ -74,10 +75,24 @@ namespace AndroidX.Core.Content
     public static class FileProvider
     {
         /// <summary>
-        /// A content uri of the given authority for the file.
+        /// The content uri of a file under one of the paths that the manifest's provider of that
+        /// authority declares; only files-path, the app's files folder, is known here.
         /// </summary>
-        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file) =>
-            Android.Net.Uri.Parse($"content://{authority}/root{file.Path}");
+        public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            var provider = XDocument.Load(Host.AppFile("Properties", "AndroidManifest.xml")).Descendants("provider")
+                .FirstOrDefault(p => ((string)p.Attribute(android + "authorities")).Replace("${applicationId}", context.PackageName) == authority)
+                ?? throw new Java.Lang.IllegalArgumentException($"Couldn't find meta-data for provider with authority {authority}");
+            string paths = (string)provider.Element("meta-data").Attribute(android + "resource");
+            foreach (var root in XDocument.Load(Host.AppFile("Resources", "xml", paths.Substring(paths.IndexOf('/') + 1) + ".xml")).Root.Elements("files-path"))
+            {
+                string folder = System.IO.Path.GetFullPath(System.IO.Path.Combine(Host.Current.FilesDir, (string)root.Attribute("path")));
+                if (file.Path.StartsWith(folder + "/"))
+                    return Android.Net.Uri.Parse($"content://{authority}/{(string)root.Attribute("name")}/{file.Path.Substring(folder.Length + 1)}");
+            }
+            throw new Java.Lang.IllegalArgumentException($"Failed to find configured root that contains {file.Path}");
+        }
     }
 }
 

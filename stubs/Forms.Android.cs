@@ -86,6 +86,7 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var element in new Element[] { page }.Concat(((IElementController)page).Descendants()).OfType<VisualElement>())
                 renderers.Add(Platform.CreateRendererWithContext(element, this));
             page.SendAppearing();
+            Host.Current.Show($"Forms application {application.GetType().Name} shows {page.GetType().Name}");
         }
     }
 

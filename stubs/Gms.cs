@@ -81,9 +81,14 @@ namespace Android.Gms.Auth.Api.SignIn
         /// <summary>
         /// Succeeds with the signed-in account and fresh tokens, and fails without one.
         /// </summary>
-        public Task SilentSignIn() => Host.Current.SignedIn is GoogleSignInAccount account
-            ? new Task(GoogleSignIn.Issue(options, account.Id, account.Email, account.DisplayName, account.GivenName, account.FamilyName), null)
-            : new Task(null, new Java.Lang.Exception("4: SIGN_IN_REQUIRED"));
+        public Task SilentSignIn()
+        {
+            var account = Host.Current.SignedIn;
+            Host.Current.Show($"silent sign-in: {(account != null ? account.Email ?? account.DisplayName : "nobody signed in")}");
+            return account != null
+                ? new Task(GoogleSignIn.Issue(options, account.Id, account.Email, account.DisplayName, account.GivenName, account.FamilyName), null)
+                : new Task(null, new Java.Lang.Exception("4: SIGN_IN_REQUIRED"));
+        }
 
         public Task SignOut()
         {
@@ -186,7 +191,7 @@ namespace Com.Google.Android.Play.Core.Appupdate
 
             public bool StartUpdateFlowForResult(AppUpdateInfo appUpdateInfo, int appUpdateType, Activity activity, int requestCode)
             {
-                Host.Current.StartActivityForResult(activity, new Intent("com.google.android.play.core.UPDATE").PutExtra("type", appUpdateType), requestCode);
+                Host.Current.StartActivityForResult(activity, new Intent("com.google.android.play.core.UPDATE").PutExtra("update_type", appUpdateType), requestCode);
                 return true;
             }
         }

@@ -41,6 +41,10 @@ namespace StandIn
         public readonly string FilesDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid())).FullName;
 
         // What the host keeps and saw.
+        /// <summary>
+        /// The clock of alarms and handler messages, in Unix milliseconds. It starts at the real
+        /// time and moves only when advanced; the app's own DateTime.Now keeps the real time.
+        /// </summary>
         public long Now { get; private set; } = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         public Activity Activity { get; private set; }
         public readonly List<string> Output = new List<string>();
@@ -56,12 +60,12 @@ namespace StandIn
         public readonly List<Account> Accounts = new List<Account>();
         public readonly List<SpeechRecognizer> Recognizers = new List<SpeechRecognizer>();
         public readonly List<(string Package, Android.Net.Uri Uri)> UriGrants = new List<(string, Android.Net.Uri)>();
+        public readonly Dictionary<(Account, string Authority), ContentResolver.SyncSettings> Syncs = new Dictionary<(Account, string), ContentResolver.SyncSettings>();
         public AudioManager.IOnAudioFocusChangeListener AudioFocusOwner { get; internal set; }
         internal GoogleSignInAccount SignedIn;
         internal int? UpdateVersionCode;
         internal Android.Views.View Focused;
         internal SpeechRecognizer Listening;
-        internal readonly Dictionary<string, Android.Content.ContentResolver.SyncSettings> Syncs = new Dictionary<string, Android.Content.ContentResolver.SyncSettings>();
         readonly List<(long Due, long Seq, Action Run)> queue = new List<(long, long, Action)>();
         long seq;
         int startId;

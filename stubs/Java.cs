@@ -36,6 +36,11 @@ namespace Java.Lang
         public Exception(string message) : base(message) { }
     }
 
+    public class IllegalArgumentException : Exception
+    {
+        public IllegalArgumentException(string message) : base(message) { }
+    }
+
     public class ClassNotFoundException : Exception
     {
         public ClassNotFoundException(string message) : base(message) { }

@@ -36,11 +36,13 @@ namespace NorsaVo.Droid.Tests
         {
             var host = TestHost.Start();
             Assert.Null(Google.GetLastSigned());
+            string token = Google.Token;
 
             var info = await SignIn(host, Google);
 
             Assert.Equal(("ann@example.com", "Ann Lee", "Ann", "Lee"), (info.Email, info.DisplayName, info.GivenName, info.FamilyName));
             Assert.StartsWith("id-", Google.Token);
+            Assert.NotEqual(token, Google.Token);
             Assert.Equal("ann@example.com", (await Google.SignIn()).Email);
             Assert.Empty(host.StartedForResult);
         }
@@ -114,7 +116,8 @@ namespace NorsaVo.Droid.Tests
             var account = AppSyncAccount.GetSyncAccount();
             Assert.Equal(new Account(accountName, "com.prirarel.NorsaVo"), account);
             Assert.True(AppSyncAccount.SetIsSyncable(1, "tv") && AppSyncAccount.SetSyncAutomatically(true, "tv") && AppSyncAccount.AddPeriodicSync("tv"));
-            Assert.Equal((1, true, 3600L), (ContentResolver.GetIsSyncable(account, "tv"), ContentResolver.GetSyncAutomatically(account, "tv"), ContentResolver.GetPeriodicSync(account, "tv").Value));
+            var sync = host.Syncs[(account, "tv")];
+            Assert.Equal((1, true, 3600L), (sync.Syncable, sync.Automatic, sync.PeriodSeconds.Value));
             Assert.True(AppSyncAccount.RemoveSyncAccount());
             Assert.Null(AppSyncAccount.UserAccount);
             Assert.False(AppSyncAccount.SetIsSyncable(1, "tv") || AppSyncAccount.SetSyncAutomatically(true, "tv") || AppSyncAccount.AddPeriodicSync("tv") || AppSyncAccount.RemoveSyncAccount());

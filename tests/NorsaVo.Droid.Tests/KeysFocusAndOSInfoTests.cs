@@ -34,6 +34,7 @@ namespace NorsaVo.Droid.Tests
             Assert.True(Press(host, Keycode.Menu));
             Application.Current.MainPage = new ContentPage();
             Assert.True(Press(host, Keycode.Menu));
+            Assert.False(Press(host, Keycode.Enter));
 
             Assert.Equal(new[] { KeyCode.Menu }, keys);
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 using NorsaVo.Views;
 using Xunit;
@@ -42,14 +44,21 @@ namespace NorsaVo.Droid.Tests
             Assert.Empty(host.Recognizers);
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static void LoseAFaultedTask() => Task.FromException(new InvalidOperationException("lost"));
+
         [Fact]
-        public void CrashLog_LogsAnUnhandledException()
+        public void CrashLog_LogsUnhandledAndUnobservedExceptions()
         {
             var host = TestHost.Start();
 
             host.RaiseUnhandledException(new InvalidOperationException("boom"));
+            LoseAFaultedTask();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
 
             Assert.Contains(host.Output, l => l.StartsWith("log E/NorsaVo: CrashLog.AndroidEnvironmentUnhandledExceptionRaiser()") && l.Contains("boom"));
+            Assert.Contains(host.Output, l => l.StartsWith("log E/NorsaVo: CrashLog.TaskSchedulerOnUnobservedTaskException()") && l.Contains("lost"));
         }
     }
 }

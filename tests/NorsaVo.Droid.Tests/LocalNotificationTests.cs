@@ -39,6 +39,9 @@ namespace NorsaVo.Droid.Tests
         [InlineData(DateTimeKind.Utc)]
         public void SendNotification_WithTimeShowsItWhenTheAlarmFires(DateTimeKind kind)
         {
+            // A zone away from UTC, so that a local time must be converted.
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
             var host = TestHost.Start();
             long at = host.Now + 60_000;
             var time = DateTimeOffset.FromUnixTimeMilliseconds(at);

@@ -55,12 +55,17 @@ namespace NorsaVo.Droid.Tests
             Reminders.SetReminder(programme);
 
             host.Advance(45_000);
-            Reminder.NotifyOnActuation("One", programme.Time);
 
             Assert.Equal(new[] { programme }, told);
-            Assert.Equal($"News on One starts at {programme.Time.ToShortTimeString()}", host.Notifications.Values.Single().Text);
-            int played = host.Output.IndexOf("sound sound_reminders playing");
-            Assert.InRange(played, 0, host.Output.IndexOf($"spoken: {host.Notifications.Values.Single().Text}") - 1);
+            string message = $"News on One starts at {programme.Time.ToShortTimeString()}";
+            Assert.Equal(message, host.Notifications.Values.Single().Text);
+            Assert.Equal("playing", host.Sounds.Single().State);
+            Assert.Empty(host.Spoken);
+            host.Advance(100);
+            Assert.Equal(new[] { message }, host.Spoken);
+            Reminders.SetReminder(new TvReminderItemModel { Name = "News", ChName = "One", Time = programme.Time });
+            host.Advance(0);
+            Assert.Single(told);
             host.Advance(29_999);
             Assert.DoesNotContain("text to speech shut down", host.Output);
             host.Advance(1);
@@ -75,10 +80,12 @@ namespace NorsaVo.Droid.Tests
             DependencyService.Get<IReminderNotificationManager>().NotificationReceived = () => received++;
             new ReminderNotification().Show("News", "Soon");
             DependencyService.Get<ILocalNotificationManager>().SendNotification("Quiz", "Tonight");
+            host.Finish();
 
             foreach (var id in host.Notifications.Keys.ToList())
                 host.Tap(id);
 
+            Assert.IsType<MainActivity>(host.Activity);
             Assert.Equal(1, received);
         }
 

@@ -36,7 +36,7 @@ namespace NorsaVo.Droid.Tests
         }
 
         [Fact]
-        public void Pause_LeavesForeground_PlayResumesTheSameStream()
+        public void Pause_LeavesForeground_PlayResumesTheSameStream_StopReleasesIt()
         {
             var host = Playing();
 
@@ -47,6 +47,11 @@ namespace NorsaVo.Droid.Tests
             Send(SoundReminderService.Action.MediaPlay);
             Assert.Equal("playing", host.Sounds.Single().State);
             Assert.Single(host.Notifications);
+
+            Send(SoundReminderService.Action.MediaPause);
+            Send(SoundReminderService.Action.MediaStop);
+            Assert.Equal("released", host.Sounds.Single().State);
+            Assert.Empty(host.Services);
         }
 
         [Fact]

@@ -12,8 +12,6 @@ namespace NorsaVo.Droid.Tests
 {
     public class UpdateAndInstallTests
     {
-        const string Package = "/data/user/0/com.prirarel.NorsaVo/files/update.apk";
-
         [Fact]
         public void Launch_StartsTheImmediateUpdateFlowOnlyWhenAnUpdateIsAvailable()
         {
@@ -23,6 +21,7 @@ namespace NorsaVo.Droid.Tests
 
             var flow = host.StartedForResult.Single();
             Assert.Equal((InAppUpdateService.REQUEST_APP_UPDATE, (Activity)host.Activity), (flow.RequestCode, flow.Activity));
+            Assert.Equal(AppUpdateType.Immediate, flow.Intent.GetIntExtra("update_type", -1));
             host.AnswerActivity(flow.RequestCode, Result.Canceled);
             Assert.Contains("log E/NorsaVo: InAppUpdateService.OnActivityResult(), update not made: 'Canceled'", host.Output);
         }
@@ -50,13 +49,14 @@ namespace NorsaVo.Droid.Tests
             var host = TestHost.Start();
             var install = DependencyService.Get<IPackageInstall>();
 
-            Assert.True(install.Install(Package));
+            Assert.True(install.Install(host.FilesDir + "/update.apk"));
 
             var started = host.StartedForResult.Single();
-            Assert.Equal((1006, "content://com.prirarel.NorsaVo.fileProvider/root" + Package), (started.RequestCode, started.Intent.Data.ToString()));
+            Assert.Equal((1006, "content://com.prirarel.NorsaVo.fileProvider/files/update.apk"), (started.RequestCode, started.Intent.Data.ToString()));
             Assert.Equal(("com.android.packageinstaller", started.Intent.Data), host.UriGrants.Single());
+            Assert.False(install.Install("/sdcard/update.apk"));
             host.HasInstaller = false;
-            Assert.False(install.Install(Package));
+            Assert.False(install.Install(host.FilesDir + "/update.apk"));
         }
 
         [Theory]
@@ -69,7 +69,7 @@ namespace NorsaVo.Droid.Tests
             var install = DependencyService.Get<IPackageInstall>();
             PackageInstallStatus? status = null;
             install.Init(s => status = s);
-            install.Install(Package);
+            install.Install(host.FilesDir + "/update.apk");
 
             host.AnswerActivity(1006, result);
 
