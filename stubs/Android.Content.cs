@@ -138,7 +138,7 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
-    public enum LaunchMode { Multiple = 0, SingleTop = 1 }
+    public enum LaunchMode { SingleTop = 1 }
     [Flags] public enum ConfigChanges { Orientation = 0x80, UiMode = 0x200, ScreenSize = 0x400 }
     [Flags] public enum ForegroundService { MediaPlayback = 0x2 }
 

@@ -112,7 +112,7 @@ namespace Android.Media
 
 namespace Android.Speech
 {
-    public enum SpeechRecognizerError { NoMatch = 7 }
+    public enum SpeechRecognizerError { }
 
     public static class RecognizerIntent
     {

@@ -10,7 +10,7 @@ using StandIn;
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24 }
+    public enum BuildVersionCodes { M = 23, N = 24 }
 
     public static class Build
     {
@@ -151,11 +151,7 @@ namespace Android.Graphics
         public static Color Blue => new Color(unchecked((int)0xff0000ff));
     }
 
-    public class Bitmap : Java.Lang.Object
-    {
-        internal Bitmap(string file) { File = file; }
-        public string File { get; }
-    }
+    public class Bitmap : Java.Lang.Object { }
 
     public static class BitmapFactory
     {
@@ -163,7 +159,7 @@ namespace Android.Graphics
         /// Null when the resource has no file, as Android gives when it cannot decode one.
         /// </summary>
         public static Bitmap DecodeResource(Content.Res.Resources res, int id) =>
-            Content.Res.Resources.File(id) is string file ? new Bitmap(file) : null;
+            Content.Res.Resources.File(id) != null ? new Bitmap() : null;
     }
 }
 

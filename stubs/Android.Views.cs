@@ -8,7 +8,7 @@ using StandIn;
 namespace Android.Views
 {
     public enum KeyEventActions { Down = 0, Up = 1 }
-    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+    public enum ViewStates { Visible = 0 }
 
     public enum Keycode
     {

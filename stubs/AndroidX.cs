@@ -36,12 +36,10 @@ namespace AndroidX.Core.App
         {
             public Action(int icon, string title, PendingIntent intent)
             {
-                Icon = icon;
                 Title = title;
                 ActionIntent = intent;
             }
 
-            public int Icon { get; }
             public string Title { get; }
             public PendingIntent ActionIntent { get; }
         }

@@ -72,8 +72,6 @@ namespace Java.IO
         public File(string path) { Path = path; }
         public File(File parent, string name) { Path = System.IO.Path.Combine(parent.Path, name); }
         public string Path { get; }
-        public string Name => System.IO.Path.GetFileName(Path);
-        public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
     }
 
     /// <summary>
