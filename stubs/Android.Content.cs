@@ -171,24 +171,27 @@ namespace Android.Content.Res
 {
     public class Resources : Java.Lang.Object
     {
-        static Dictionary<int, (string Type, string Name)> ids;
+        /// <summary>
+        /// The type and name of each resource id, read once from the app's Resource class, which
+        /// the ResourceDesigner attribute names.
+        /// </summary>
+        static readonly Lazy<Dictionary<int, (string Type, string Name)>> ids = new Lazy<Dictionary<int, (string Type, string Name)>>(() =>
+        {
+            var designer = Host.AppAssemblies()
+                .Select(a => (a, attr: a.GetCustomAttribute<Runtime.ResourceDesignerAttribute>())).First(p => p.attr?.IsApplication == true);
+            return designer.a.GetType(designer.attr.FullName).GetNestedTypes()
+                .SelectMany(t => t.GetFields().Where(f => f.IsLiteral && f.FieldType == typeof(int)).Select(f => (t, f)))
+                .ToDictionary(p => (int)p.f.GetRawConstantValue(), p => (p.t.Name.ToLowerInvariant(), p.f.Name));
+        });
 
         /// <summary>
-        /// The type and name of a resource id, read from the app's Resource class, which the
-        /// ResourceDesigner attribute names.
+        /// The elements of the files in values/, read once.
         /// </summary>
-        internal static (string Type, string Name) Lookup(int id)
-        {
-            if (ids == null)
-            {
-                var designer = Host.AppTypes().Select(t => t.Assembly).Distinct()
-                    .Select(a => (a, attr: a.GetCustomAttribute<Runtime.ResourceDesignerAttribute>())).First(p => p.attr?.IsApplication == true);
-                ids = designer.a.GetType(designer.attr.FullName).GetNestedTypes()
-                    .SelectMany(t => t.GetFields().Where(f => f.IsLiteral && f.FieldType == typeof(int)).Select(f => (t, f)))
-                    .ToDictionary(p => (int)p.f.GetRawConstantValue(), p => (p.t.Name.ToLowerInvariant(), p.f.Name));
-            }
-            return ids.TryGetValue(id, out var entry) ? entry : throw new NotFoundException($"Resource ID #0x{id:x}");
-        }
+        static readonly Lazy<List<XElement>> values = new Lazy<List<XElement>>(() =>
+            Directory.GetFiles(Host.AppFile("Resources", "values"), "*.xml").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList());
+
+        internal static (string Type, string Name) Lookup(int id) =>
+            ids.Value.TryGetValue(id, out var entry) ? entry : throw new NotFoundException($"Resource ID #0x{id:x}");
 
         /// <summary>
         /// The file of a resource such as a layout, a raw sound or a drawable, or null.
@@ -203,8 +206,7 @@ namespace Android.Content.Res
         public string GetString(int id)
         {
             var (type, name) = Lookup(id);
-            return Directory.GetFiles(Host.AppFile("Resources", "values"), "*.xml")
-                .SelectMany(f => XDocument.Load(f).Root.Elements(type)).FirstOrDefault(e => (string)e.Attribute("name") == name)?.Value
+            return values.Value.FirstOrDefault(e => e.Name == type && (string)e.Attribute("name") == name)?.Value
                 ?? throw new NotFoundException($"String resource ID #0x{id:x}");
         }
 
@@ -217,7 +219,7 @@ namespace Android.Content.Res
             var type = Host.AppTypes().Concat(typeof(View).Assembly.GetTypes()).First(t => t.FullName == root.Name.LocalName);
             var view = (View)Activator.CreateInstance(type, context);
             var id = (string)root.Attribute(XName.Get("id", "http://schemas.android.com/apk/res/android"));
-            if (id != null) view.Id = ids.First(p => p.Value == ("id", id.Substring(id.IndexOf('/') + 1))).Key;
+            if (id != null) view.Id = ids.Value.First(p => p.Value == ("id", id.Substring(id.IndexOf('/') + 1))).Key;
             return view;
         }
 

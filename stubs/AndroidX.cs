@@ -79,7 +79,7 @@ namespace AndroidX.Core.Content
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
         {
             XNamespace android = "http://schemas.android.com/apk/res/android";
-            var provider = XDocument.Load(Host.AppFile("Properties", "AndroidManifest.xml")).Descendants("provider")
+            var provider = Host.Manifest.Descendants("provider")
                 .FirstOrDefault(p => ((string)p.Attribute(android + "authorities")).Replace("${applicationId}", context.PackageName) == authority)
                 ?? throw new Java.Lang.IllegalArgumentException($"Couldn't find meta-data for provider with authority {authority}");
             string paths = (string)provider.Element("meta-data").Attribute(android + "resource");

@@ -280,12 +280,23 @@ namespace StandIn
 
         public void RaiseUnhandledException(Exception exception) => Android.Runtime.AndroidEnvironment.Raise(exception);
 
-        public string PackageName => (string)XDocument.Load(AppFile("Properties", "AndroidManifest.xml")).Root.Attribute("package");
+        static readonly Lazy<XDocument> manifest = new Lazy<XDocument>(() => XDocument.Load(AppFile("Properties", "AndroidManifest.xml")));
+
+        /// <summary>
+        /// The app's manifest, read once.
+        /// </summary>
+        internal static XDocument Manifest => manifest.Value;
+
+        public string PackageName => (string)Manifest.Root.Attribute("package");
 
         internal static string AppFile(params string[] parts) => Path.Combine(new[] { AppContext.BaseDirectory }.Concat(parts).ToArray());
 
-        internal static IEnumerable<Type> AppTypes() => AppDomain.CurrentDomain.GetAssemblies()
-            .Where(a => a.GetReferencedAssemblies().Any(n => n.Name == typeof(Host).Assembly.GetName().Name))
-            .SelectMany(a => a.GetTypes());
+        /// <summary>
+        /// The loaded assemblies that are built on the stand-in: the app's.
+        /// </summary>
+        internal static IEnumerable<Assembly> AppAssemblies() => AppDomain.CurrentDomain.GetAssemblies()
+            .Where(a => a.GetReferencedAssemblies().Any(n => n.Name == typeof(Host).Assembly.GetName().Name));
+
+        internal static IEnumerable<Type> AppTypes() => AppAssemblies().SelectMany(a => a.GetTypes());
     }
 }
