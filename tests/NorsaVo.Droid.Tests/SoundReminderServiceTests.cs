@@ -49,6 +49,7 @@ namespace NorsaVo.Droid.Tests
             Assert.Single(host.Notifications);
 
             Send(SoundReminderService.Action.MediaPause);
+            Assert.Equal("paused", host.Sounds.Single().State);
             Send(SoundReminderService.Action.MediaStop);
             Assert.Equal("released", host.Sounds.Single().State);
             Assert.Empty(host.Services);
@@ -67,16 +68,19 @@ namespace NorsaVo.Droid.Tests
         }
 
         [Fact]
-        public void AudioFocus_DuckLowersVolume_TransientLossPauses_LossStops()
+        public void AudioFocus_TransientLossPauses_GainResumes_DuckLowersVolume_LossStops()
         {
             var host = Playing();
             var sound = host.Sounds.Single();
 
-            host.AudioFocusOwner.OnAudioFocusChange(AudioFocus.LossTransientCanDuck);
-            Assert.Equal(0.1f, sound.Volume);
             host.AudioFocusOwner.OnAudioFocusChange(AudioFocus.LossTransient);
             Assert.Equal("paused", sound.State);
+            host.AudioFocusOwner.OnAudioFocusChange(AudioFocus.Gain);
+            Assert.Equal(("playing", 1f), (sound.State, sound.Volume));
+            host.AudioFocusOwner.OnAudioFocusChange(AudioFocus.LossTransientCanDuck);
+            Assert.Equal(0.1f, sound.Volume);
             host.AudioFocusOwner.OnAudioFocusChange(AudioFocus.Loss);
+            Assert.Equal("stopped", sound.State);
             Assert.Empty(host.Services);
         }
     }

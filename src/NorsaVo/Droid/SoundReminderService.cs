@@ -288,6 +288,7 @@ namespace NorsaVo.Droid
             {
                 isPaused = false;
                 soundPool.Resume(streamId);
+                IsPlaying = true;
                 StartForeground();
             }
             else
@@ -409,6 +410,7 @@ namespace NorsaVo.Droid
                     {
                         soundPool.Resume(streamId);
                         isPaused = false;
+                        IsPlaying = true;
                     }
 
                     soundPool.SetVolume(streamId, 1.0f, 1.0f); // Turn up volume
