@@ -65,6 +65,22 @@ namespace NorsaVo.Droid.Tests
         }
 
         [Fact]
+        public void PageRenderer_TakesFocusWhenItsCurrentPageAppears()
+        {
+            TestHost.Start();
+            var (oldPage, newPage) = (new PhysKeyContentPage(), new PhysKeyContentPage());
+            var renderer = new PhysKeyContentPageRenderer(Android.App.Application.Context);
+            renderer.SetElement(oldPage);
+            renderer.SetElement(newPage);
+            renderer.ClearFocus();
+
+            oldPage.SendAppearing();
+            Assert.False(renderer.IsFocused);
+            newPage.SendAppearing();
+            Assert.True(renderer.IsFocused);
+        }
+
+        [Fact]
         public void FocusButton_IsGreenWhileFocusedAndGetsItsColourBack()
         {
             TestHost.Start(tv: true);

@@ -27,7 +27,7 @@ namespace NorsaVo.Droid.Tests
         }
 
         [Fact]
-        public void UpdateListener_ReportsUpToDateFlexibleUpdateAvailableOrFailed()
+        public void UpdateListener_ReportsUpToDateImmediateUpdateAvailableOrFailed()
         {
             var host = TestHost.Start();
             var statuses = new List<InAppUpdateStatus>();
@@ -39,7 +39,7 @@ namespace NorsaVo.Droid.Tests
             manager.AppUpdateInfo.AddOnSuccessListener(listener);
             listener.OnSuccess(null);
 
-            Assert.Equal(new[] { InAppUpdateStatus.UpToDate, InAppUpdateStatus.FlexibleUpdateAvailable, InAppUpdateStatus.Failed }, statuses);
+            Assert.Equal(new[] { InAppUpdateStatus.UpToDate, InAppUpdateStatus.ImmediateUpdateAvailable, InAppUpdateStatus.Failed }, statuses);
             Assert.Empty(host.StartedForResult);
         }
 

@@ -62,7 +62,7 @@ namespace Sunny.Droid
                 {
                     // Raised before the flow starts, and also when _isStartUpdateFlow is false and
                     // the caller only wants the status.
-                    RaiseInAppUpdateResultEvents(InAppUpdateStatus.FlexibleUpdateAvailable);
+                    RaiseInAppUpdateResultEvents(InAppUpdateStatus.ImmediateUpdateAvailable);
                     if (!_isStartUpdateFlow)
                     {
                         return;

@@ -37,7 +37,7 @@ namespace Sunny.Droid
             }
             if (e.OldElement != null)
             {
-                Element.Appearing -= OnAppering;
+                e.OldElement.Appearing -= OnAppering;
             }
         }
 

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Android.Media;
 using NorsaVo.Views.Controls;
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms.Platform.Android;
 
 namespace Sunny.Droid
@@ -40,19 +41,19 @@ namespace Sunny.Droid
 
             if (args.OldElement != null)
             {
-                RemoveScrollWebViewHandlers();
+                RemoveScrollWebViewHandlers(args.OldElement);
             }
         }
 
-        private void RemoveScrollWebViewHandlers()
+        private void RemoveScrollWebViewHandlers(Xamarin.Forms.WebView element)
         {
-            if (Element is ScrollWebView)
+            if (element is ScrollWebView)
             {
-                (Element as ScrollWebView).ScrollRowUpRequested -= OnScrollRowUp;
-                (Element as ScrollWebView).ScrollRowDownRequested -= OnScrollRowDown;
-                (Element as ScrollWebView).ScrollPageUpRequested -= OnScrollPageUp;
-                (Element as ScrollWebView).ScrollPageDownRequested -= OnScrollPageDown;
-                (Element as ScrollWebView).ScrollToRequested -= OnScrollTo;
+                (element as ScrollWebView).ScrollRowUpRequested -= OnScrollRowUp;
+                (element as ScrollWebView).ScrollRowDownRequested -= OnScrollRowDown;
+                (element as ScrollWebView).ScrollPageUpRequested -= OnScrollPageUp;
+                (element as ScrollWebView).ScrollPageDownRequested -= OnScrollPageDown;
+                (element as ScrollWebView).ScrollToRequested -= OnScrollTo;
             }
         }
 
@@ -61,7 +62,7 @@ namespace Sunny.Droid
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            RemoveScrollWebViewHandlers();
+            RemoveScrollWebViewHandlers(Element);
             base.Dispose(disposing);
         }
 
@@ -130,7 +131,7 @@ namespace Sunny.Droid
 
         /// <summary>
         /// Plays a 200 ms tone on the notification stream at volume 75 of 100. Failures are
-        /// ignored, and the generator is always released.
+        /// ignored, and the generator is always released, once the tone has played.
         /// </summary>
         private void Beep()
         {
@@ -147,7 +148,7 @@ namespace Sunny.Droid
             {
                 if (tg != null)
                 {
-                    tg.Release();
+                    Task.Delay(200).ContinueWith(t => tg.Release());
                 }
             }
         }

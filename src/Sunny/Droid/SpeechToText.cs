@@ -41,7 +41,7 @@ namespace Sunny.Droid
             var result = SpeechToTextStatus.Error;
 
             var microphoneFeatureName = Android.Content.PM.PackageManager.FeatureMicrophone;
-            if (microphoneFeatureName == Android.Content.PM.PackageManager.FeatureMicrophone)
+            if (CrossCurrentActivity.Current.Activity.PackageManager.HasSystemFeature(microphoneFeatureName))
             {
                 Activity currentActivity = CrossCurrentActivity.Current.Activity;
                 try
@@ -60,6 +60,7 @@ namespace Sunny.Droid
                     // The dialog answers through the activity, so its OnActivityResult must pass
                     // the result on to the static OnActivityResult here.
                     currentActivity.StartActivityForResult(intent, REQUEST_OPEN_VOICE_DIALOG);
+                    result = SpeechToTextStatus.OK;
                 }
                 catch (ActivityNotFoundException)
                 {

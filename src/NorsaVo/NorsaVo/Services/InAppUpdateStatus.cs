@@ -3,7 +3,7 @@ namespace NorsaVo.Services
     public enum InAppUpdateStatus
     {
         Failed,
-        FlexibleUpdateAvailable,
+        ImmediateUpdateAvailable,
         UpToDate
     }
 
