@@ -48,13 +48,17 @@ namespace NorsaVo.Droid.Tests
         }
 
         [Fact]
-        public async Task AuthCodeClient_GetsTheServerAuthCodeThatALaterSignInKeeps()
+        public async Task AuthCodeClient_GetsTheServerAuthCodeThatALaterSignInKeeps_AndKeepsTheToken()
         {
             var host = TestHost.Start();
             var google = Google.CreateGoogleSignInClientWithAuthCode();
+            await SignIn(host, Google);
+            string token = Google.Token;
+            Google.SignOut();
 
             await SignIn(host, google);
             string code = google.ServerAuthCode;
+            Assert.Equal(token, google.Token);
             Google.SignOut();
             await SignIn(host, Google);
 

@@ -249,7 +249,7 @@ namespace SunnyLiht.Droid.Services
                             case Android.App.Result.Ok:
                                 {
                                     var signInAccount = task.Result as GoogleSignInAccount;
-                                    token = signInAccount.IdToken;
+                                    token = signInAccount.IdToken ?? token;
                                     // Keeps a code from an earlier sign-in when this result has
                                     // none, as with defGso.
                                     if (signInAccount.ServerAuthCode != null)
