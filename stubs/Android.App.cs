@@ -18,7 +18,7 @@ namespace Android.App
     public enum NotificationImportance { Default = 3 }
     public enum NotificationVisibility { Private = 0 }
     [Flags] public enum NotificationDefaults { All = -1, Sound = 1, Vibrate = 2 }
-    [Flags] public enum PendingIntentFlags { Immutable = 0x4000000, UpdateCurrent = 0x8000000, CancelCurrent = 0x10000000 }
+    [Flags] public enum PendingIntentFlags { Immutable = 0x4000000, UpdateCurrent = 0x8000000, CancelCurrent = 0x10000000, NoCreate = 0x20000000 }
     public enum AlarmType { RtcWakeup = 0 }
     public enum DialogButtonType { Positive = -1 }
 
@@ -117,8 +117,12 @@ namespace Android.App
 
         public bool StopSelfResult(int startId) => startId == StartId && Host.Current.StopService(GetType());
 
+        /// <summary>
+        /// As on Android, a new id takes the place of the service's earlier notification.
+        /// </summary>
         public void StartForeground(int id, Notification notification)
         {
+            if (foregroundId != 0 && foregroundId != id) StopForeground(true);
             foregroundId = id;
             ((NotificationManager)GetSystemService(NotificationService)).Notify(id, notification);
         }

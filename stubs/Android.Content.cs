@@ -59,6 +59,7 @@ namespace Android.Content
 
         public Intent() { }
         public Intent(string action) { Action = action; }
+        public Intent(string action, Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context context, Type type) { Component = type; }
 
         public string Action { get; private set; }

@@ -110,6 +110,8 @@ namespace Android.Provider
 {
     public static class Settings
     {
+        public const string ActionRequestScheduleExactAlarm = "android.settings.REQUEST_SCHEDULE_EXACT_ALARM";
+
         public static class Secure
         {
             public const string AndroidId = "android_id";

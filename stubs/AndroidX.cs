@@ -135,6 +135,12 @@ namespace AndroidX.Media
             Host.Current.AudioFocusOwner = focusRequest.Listener;
             return (int)AudioFocusRequest.Granted;
         }
+
+        public static int AbandonAudioFocusRequest(AudioManager audioManager, AudioFocusRequestCompat focusRequest)
+        {
+            if (Host.Current.AudioFocusOwner == focusRequest.Listener) Host.Current.AudioFocusOwner = null;
+            return (int)AudioFocusRequest.Granted;
+        }
     }
 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 using Android.App;
 using Android.Content;
@@ -54,6 +55,18 @@ namespace NorsaVo.Droid.Tests
             Assert.Empty(host.Notifications);
             host.Advance(1);
             Assert.Equal("Film", host.Notifications.Values.Single().Title);
+        }
+
+        [Fact]
+        public void SendNotification_OfANewProcessKeepsTheAlarmsOfAnEarlierOne()
+        {
+            var host = TestHost.Start();
+            Manager.SendNotification("Film", "Soon", DateTime.Now.AddMinutes(1));
+            Thread.Sleep(2);
+
+            new LocalNotificationManager().SendNotification("Quiz", "Later", DateTime.Now.AddMinutes(2));
+
+            Assert.Equal(2, host.Alarms.Count);
         }
 
         [Fact]

@@ -31,14 +31,18 @@ namespace NorsaVo.Droid.Tests
         {
             var host = TestHost.Start(api: api);
             var programme = Programme(host, 3_600_000);
+            var other = Programme(host, 3_600_000, "Two");
 
             Reminders.SetReminder(programme);
 
             var alarm = host.Alarms.Single();
             Assert.Equal((method, host.Now + 3_600_000 - 15_000), (alarm.Method, alarm.Time));
             Assert.NotNull(File().Search("News", "One", programme.Time));
+            Reminders.SetReminder(other);
 
             Reminders.DeleteReminder(programme);
+            // The same programme as the app reads it again, as after a restart.
+            Reminders.DeleteReminder(new TvReminderItemModel { Name = "News", ChName = "Two", Time = other.Time });
 
             Assert.Empty(host.Alarms);
             Assert.Equal(0, File().SimpleTvReminders.Size());
@@ -107,6 +111,34 @@ namespace NorsaVo.Droid.Tests
             Assert.Equal(host.Now + 3_600_000 - 15_000, host.Alarms.Single().Time);
             Assert.NotNull(File().Search("News", "One", ahead.Time));
             Assert.Null(File().Search("News", "One", expired.Time));
+            new Reminder().SetReminder(Programme(host, 7_200_000, "Two"));
+            Assert.Equal(2, host.Alarms.Count);
+        }
+
+        [Fact]
+        public void RemindersStoredInUtc_StayAndAreRearmedEastOfUtc()
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var host = TestHost.Start();
+                var ahead = new TvReminderItemModel { Name = "News", ChName = "One", Time = DateTimeOffset.FromUnixTimeMilliseconds(host.Now + 3_600_000).UtcDateTime };
+                Reminders.SetReminder(ahead);
+                Reminders.SetReminder(Programme(host, 7_200_000, "Two"));
+                host.Alarms.Clear();
+
+                host.SendBroadcast(new Intent(Intent.ActionBootCompleted));
+
+                Assert.NotNull(File().Search("News", "One", ahead.Time));
+                Assert.Contains(host.Now + 3_600_000 - 15_000, host.Alarms.Select(a => a.Time));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
     }
 }

@@ -33,6 +33,11 @@ namespace NorsaVo.Droid.Tests
             Assert.Empty(host.Spoken);
             host.Advance(1);
             Assert.Equal(new[] { "News starts" }, host.Spoken);
+            host.Advance(24_000);
+            Send(SoundReminderService.Action.MediaPlay);
+            host.Advance(0);
+            Assert.Equal(2, host.Sounds.Count);
+            Assert.Single(host.Notifications);
         }
 
         [Fact]
@@ -61,10 +66,14 @@ namespace NorsaVo.Droid.Tests
             var host = Playing();
 
             host.PressAction(host.Notifications.Keys.Single(), 0);
+            host.Advance(6_000);
 
             Assert.Equal("stopped", host.Sounds.Single().State);
             Assert.Empty(host.Services);
             Assert.Empty(host.Notifications);
+            Assert.Null(host.AudioFocusOwner);
+            Assert.Empty(host.Spoken);
+            Assert.Contains("text to speech shut down", host.Output);
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace NorsaVo.Droid.Tests
         }
 
         [Fact]
-        public void Tv_WhenRationaleIsDueShowsAlertWhoseButtonGivesNull()
+        public void Tv_WhenRationaleIsDueShowsAlertWhoseButtonAsksAndOpensTheDialog()
         {
             var host = TestHost.Start(h => h.Denied.Add(Manifest.Permission.RecordAudio), tv: true);
             var heard = new List<string>();
@@ -72,7 +72,9 @@ namespace NorsaVo.Droid.Tests
             var alert = (AlertDialog)host.Dialogs.Single();
             Assert.Equal("Allow NorsaVo to use the microphone to search by voice.", alert.Message);
             alert.GetButton((int)DialogButtonType.Positive).PerformClick();
-            Assert.Equal(new string[] { null }, heard);
+            Assert.Equal(1006, host.PermissionRequests.Last().RequestCode);
+            Assert.IsNotType<AlertDialog>(host.Dialogs.Single());
+            Assert.Empty(heard);
         }
 
         [Fact]
@@ -114,8 +116,10 @@ namespace NorsaVo.Droid.Tests
             var host = TestHost.Start(api: 31);
             Assert.False(permissions.HasSheduleExactAlarmPermission());
             permissions.RequestSheduleExactAlarmPermission();
-            Assert.Equal(1008, host.PermissionRequests.Single().RequestCode);
-            host.AnswerPermissions(true);
+            var settings = host.StartedForResult.Single();
+            Assert.Equal(("android.settings.REQUEST_SCHEDULE_EXACT_ALARM", "package:com.prirarel.NorsaVo", 1008), (settings.Intent.Action, settings.Intent.Data.ToString(), settings.RequestCode));
+            host.Granted.Add("android.permission.SCHEDULE_EXACT_ALARM");
+            host.AnswerActivity(1008, Result.Canceled);
             Assert.True(permissions.HasSheduleExactAlarmPermission());
         }
     }

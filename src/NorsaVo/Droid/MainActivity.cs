@@ -274,8 +274,10 @@ namespace NorsaVo.Droid
         const string defaultChannelDescription = "The default channel for local notifications.";
 
         bool channelInitialized = false;
-        int messageId = 0;
-        int pendingIntentId = 0;
+        // The ids start from the clock, so a new process does not take the ids of alarms and
+        // notifications that an earlier one left behind.
+        int messageId = (int)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        int pendingIntentId = (int)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
         public event EventHandler NotificationReceived;
         public event EventHandler NotificationDeleted;
@@ -295,7 +297,7 @@ namespace NorsaVo.Droid
         public void Initialize()
         {
             // Only the first instance creates the channel in Initialize and becomes Instance. The
-            // id counters are per instance and start at zero.
+            // id counters are per instance.
             if (Instance == null)
             {
                 CreateNotificationChannel();

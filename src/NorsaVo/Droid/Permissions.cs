@@ -23,8 +23,8 @@ namespace NorsaVo.Droid
     //
     public const int REQUEST_RECORD_AUDIO_PERMISSION = 1006;
     /// <summary>
-    /// Request codes 1006 and 1008 let the activity's permission-result callback tell the two
-    /// requests apart.
+    /// Request code 1006 comes back to the activity's permission-result callback, and 1008 to its
+    /// activity result from the exact-alarm settings screen.
     /// </summary>
     const string recordAudioRermissionCode = Android.Manifest.Permission.RecordAudio;
     //
@@ -77,8 +77,10 @@ namespace NorsaVo.Droid
       if (!HasPermission(exactAlarmPermissionCode) &&
         (int)Build.VERSION.SdkInt >= 31)
       {
-        string[] permissions = { exactAlarmPermissionCode };
-        RequestPermission(permissions, REQUEST_SCHEDULE_EXACT_ALARM_PERMISSION);
+        // A special-access permission: only its settings screen grants it, not a runtime request.
+        Activity activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
+        activity.StartActivityForResult(new Intent(Android.Provider.Settings.ActionRequestScheduleExactAlarm,
+          Android.Net.Uri.Parse("package:" + activity.PackageName)), REQUEST_SCHEDULE_EXACT_ALARM_PERMISSION);
       }
     }
     //

@@ -33,10 +33,13 @@ namespace NorsaVo.Droid
     //
     AlarmManager alarmManager;
     /// <summary>
-    /// Each alarm gets a fresh request code. PendingIntents that differ only in extras count as
-    /// one, so UpdateCurrent would otherwise replace an earlier reminder's extras.
+    /// Each reminder's alarm gets a request code made from its channel and start time, the same in
+    /// every process, so a restart or a boot reuses no other reminder's code and DeleteReminder can
+    /// find the alarm again. PendingIntents that differ only in extras count as one, so a shared
+    /// code would replace an earlier reminder's alarm.
     /// </summary>
-    int pendingIntentId = 0;
+    static int PendingIntentId(string chName, DateTime time) =>
+      (chName ?? "").Aggregate((int)(time.ToUniversalTime().Ticks / TimeSpan.TicksPerSecond), (id, c) => id * 31 + c);
     //
     static Dictionary<TvReminderItemModel, PendingIntent> tvReminders =
       new Dictionary<TvReminderItemModel, PendingIntent>();
@@ -80,7 +83,7 @@ namespace NorsaVo.Droid
 
       // Immutable is required when targeting API 31 and later.
       PendingIntent pendingIntent = PendingIntent.GetBroadcast(Application.Context,
-        pendingIntentId++, intent,
+        PendingIntentId(stvReminder.ChName, stvReminder.Time), intent,
         PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
       // Fires 15 seconds early: a 20:00:00 start rings at 19:59:45.
@@ -122,14 +125,17 @@ namespace NorsaVo.Droid
     public void DeleteReminder(TvReminderItemModel tvReminder)
     {
       PendingIntent pendingIntent = null;
-      // A missing reminder gives a default pair with a null Key. The stored copy is still deleted
-      // below.
+      // A missing reminder gives a default pair with a null Key, as after a restart. Its alarm is
+      // then found by its request code, and the stored copy is still deleted below.
       KeyValuePair<TvReminderItemModel, PendingIntent> pair = tvReminders.FirstOrDefault(e => e.Key == tvReminder);
       if (pair.Key != null)
       {
         pendingIntent = pair.Value;
         tvReminders.Remove(pair.Key);
       }
+      else
+        pendingIntent = PendingIntent.GetBroadcast(Application.Context, PendingIntentId(tvReminder.ChName, tvReminder.Time),
+          new Intent(Application.Context, typeof(SoundReminderOnActuationHandler)), PendingIntentFlags.NoCreate | PendingIntentFlags.Immutable);
       //
       if (alarmManager != null && pendingIntent != null)
         alarmManager.Cancel(pendingIntent);
@@ -290,7 +296,7 @@ namespace NorsaVo.Droid
           SimpleTvReminder stvReminder = simpleTvReminderArray.SimpleTvReminders.Get(i) as SimpleTvReminder;
           // A reminder starting within 15 s gets a trigger time in the past, which AlarmManager
           // fires at once.
-          if (stvReminder.Time > DateTime.Now)
+          if (stvReminder.Time.ToUniversalTime() > DateTime.UtcNow)
           {
             // Only the alarm is re-armed, because the entry is already in the file.
             reminder.SetSimpleTvReminder(stvReminder);
@@ -307,7 +313,7 @@ namespace NorsaVo.Droid
       for (int i = 0; i < list.Size(); i++)
       {
         SimpleTvReminder stvReminder = list.Get(i) as SimpleTvReminder;
-        if (stvReminder.Time < DateTime.Now)
+        if (stvReminder.Time.ToUniversalTime() < DateTime.UtcNow)
           listRemove.Add(stvReminder);
       }
       for (int i = 0; i < listRemove.Size(); i++)

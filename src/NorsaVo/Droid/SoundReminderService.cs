@@ -70,6 +70,7 @@ namespace NorsaVo.Droid
 
         private SoundPool soundPool;
         private AudioManager audioManager;
+        private AudioFocusRequestCompat audioFocusRequest;
 
         // Minus one means nothing is loaded or playing yet; Play only starts once SoundPool
         // returns a positive sample id.
@@ -107,10 +108,12 @@ namespace NorsaVo.Droid
                 sTextToSpeech?.Speak(str);
             });
 
-            // Shuts down text-to-speech later, on a timer armed by Play.
+            // Shuts down text-to-speech later, on a timer armed by Play. The sound has ended by
+            // then, so a later Play starts it again.
             stopHandler = new Handler((msg) =>
             {
                 sTextToSpeech?.Shutdown();
+                IsPlaying = false;
             });
         }
 
@@ -255,7 +258,7 @@ namespace NorsaVo.Droid
               .SetCategory(Notification.CategoryAlarm)
               .SetSmallIcon(Resource.Drawable.logo)
               .SetSound(null)
-              .SetDefaults((int)NotificationDefaults.All);
+              .SetDefaults((int)(NotificationDefaults.All & ~NotificationDefaults.Sound));
 
             if ((int)Build.VERSION.SdkInt >= 24)
             {
@@ -314,7 +317,7 @@ namespace NorsaVo.Droid
                         .SetAudioAttributes(aAB.Build())
                         .SetOnAudioFocusChangeListener(this);
 
-                    var focusResult = AudioManagerCompat.RequestAudioFocus(audioManager, bAFR.Build());
+                    var focusResult = AudioManagerCompat.RequestAudioFocus(audioManager, audioFocusRequest = bAFR.Build());
                     // Playback continues even without focus; the failure is only logged.
                     if (focusResult != (int)AudioFocusRequest.Granted)
                     {
@@ -338,7 +341,7 @@ namespace NorsaVo.Droid
 
                     // The message is read aloud 6 seconds after the sound starts, and TTS is shut
                     // down after 30 seconds. Both timers still fire if playback is stopped
-                    // earlier.
+                    // earlier, but OnDestroy has shut TTS down by then.
                     ttsHandler?.SendMessageDelayed(ttsMessage, 6000);
 
                     stopHandler?.SendMessageDelayed(stopHandler.ObtainMessage(), 30000);
@@ -386,6 +389,12 @@ namespace NorsaVo.Droid
         public override void OnDestroy()
         {
             base.OnDestroy();
+
+            sTextToSpeech?.Shutdown();
+            if (audioFocusRequest != null)
+            {
+                AudioManagerCompat.AbandonAudioFocusRequest(audioManager, audioFocusRequest);
+            }
 
             if (soundPool != null)
             {

@@ -80,8 +80,8 @@ namespace NorsaVo.Droid
                     });
                 }
 
-                // When a rationale is due, an alert is shown instead of the dialog. Clicking it
-                // reports null and does not open the dialog.
+                // When a rationale is due, an alert is shown first. Clicking it requests the
+                // permission and opens the dialog.
                 if (mPermissions.ShouldShowRecordAudioPermissionRationale())
                 {
                     var message = MainActivity.Current.GetString(Resource.String.TvAllowMicrophone);
@@ -131,7 +131,8 @@ namespace NorsaVo.Droid
 
         private void OnAlertDialogClickEventHandler(object sender, Android.Content.DialogClickEventArgs e)
         {
-            _onSpeechToTextResult?.Invoke(null);
+            mPermissions?.RequestRecordAudioPermission();
+            mVoiceDialog?.Show();
         }
     }
 }

@@ -48,9 +48,8 @@ namespace NorsaVo.Droid
         {
             SpeechToTextStatus startStatus = SpeechToTextStatus.notWork;
 
-            // The feature is a constant, so the microphone branch is always taken and notSupport
-            // is never returned from here.
-            var feature = PackageManager.FeatureMicrophone;
+            // Without a microphone the feature is null, and notSupport is returned.
+            var feature = CrossCurrentActivity.Current.Activity.PackageManager.HasSystemFeature(PackageManager.FeatureMicrophone) ? PackageManager.FeatureMicrophone : null;
 
             switch (feature)
             {
