@@ -34,9 +34,7 @@ namespace Plugin.CurrentActivity
 
 namespace Plugin.FirebasePushNotification
 {
-    public class FirebasePushNotificationManager { }
-
-    public static class FirebasePushNotification
+    public class FirebasePushNotificationManager
     {
         public static void Initialize(Context context, bool resetToken) => Host.Current.Show("push notifications initialised");
 

@@ -120,14 +120,14 @@ namespace NorsaVo.Droid
 
             Main.Init(this); // init UI Forms.Controls
 
-            var showNoha = false;
+            var resetToken = false;
 
             DependencyService.Register<FirebasePushNotificationManager>(); //Register for android
-            FirebasePushNotification.Initialize(Android.App.Application.Context, showNoha);
+            FirebasePushNotificationManager.Initialize(Android.App.Application.Context, resetToken);
             LoadApplication(new App());
             // This runs after LoadApplication, so the shared App already exists when the launch
             // intent's notification data is handed on.
-            FirebasePushNotification.ProcessIntent(this, Intent, true);
+            FirebasePushNotificationManager.ProcessIntent(this, Intent, true);
             LocalNotificationManager.ReceiveNotificationFromIntent(Intent);
             ReminderNotificationManager.ReceiveNotificationFromIntent(Intent);
             // IsTV is set here; OnResume and OnPause depend on it, and they run only after
@@ -159,7 +159,7 @@ namespace NorsaVo.Droid
         protected override void OnNewIntent(Intent intent)
         {
             base.OnNewIntent(intent);
-            FirebasePushNotification.ProcessIntent(this, intent, true);
+            FirebasePushNotificationManager.ProcessIntent(this, intent, true);
             LocalNotificationManager.ReceiveNotificationFromIntent(intent);
             ReminderNotificationManager.ReceiveNotificationFromIntent(intent);
         }
