@@ -54,7 +54,6 @@ namespace Android.Content
         public const string ActionSearch = "android.intent.action.SEARCH";
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
-        public const string ActionQuickbootPoweron = "android.intent.action.QUICKBOOT_POWERON";
         readonly Bundle extras = new Bundle();
 
         public Intent() { }
@@ -141,7 +140,7 @@ namespace Android.Content.PM
     public enum Permission { Granted = 0, Denied = -1 }
     public enum LaunchMode { SingleTop = 1 }
     [Flags] public enum ConfigChanges { Orientation = 0x80, UiMode = 0x200, ScreenSize = 0x400 }
-    [Flags] public enum ForegroundService { MediaPlayback = 0x2 }
+    [Flags] public enum ForegroundService { TypeMediaPlayback = 0x2 }
 
     public class PackageManager : Java.Lang.Object
     {

@@ -271,7 +271,7 @@ namespace NorsaVo.Droid
   }
   //
   [BroadcastReceiver(Enabled = true, Label = "On Boot Sound Reminder Broadcast Receiver", Exported = true)]
-  [IntentFilter(new[] { Intent.ActionBootCompleted, Intent.ActionQuickbootPoweron, "com.htc.intent.action.QUICKBOOT_POWERON" })]
+  [IntentFilter(new[] { Intent.ActionBootCompleted, "android.intent.action.QUICKBOOT_POWERON", "com.htc.intent.action.QUICKBOOT_POWERON" })]
   public class SoundReminderOnBootHandler : BroadcastReceiver
   {
     //
@@ -279,7 +279,7 @@ namespace NorsaVo.Droid
     {
       // The receiver is exported, so any action other than the three boot actions is ignored.
       if (intent == null || (intent.Action != Intent.ActionBootCompleted &&
-        intent.Action != Intent.ActionQuickbootPoweron &&
+        intent.Action != "android.intent.action.QUICKBOOT_POWERON" &&
         intent.Action != "com.htc.intent.action.QUICKBOOT_POWERON"))
         return;
       //

@@ -21,7 +21,7 @@ namespace NorsaVo.Droid
     /// </summary>
     [Service(Enabled = true,
           Label = "Sound reminder service",
-          ForegroundServiceType = ForegroundService.MediaPlayback,
+          ForegroundServiceType = ForegroundService.TypeMediaPlayback,
           Exported = false)]
     [IntentFilter(new String[] {
         "SoundReminderService.Action.MEDIA_PLAY",
