@@ -26,34 +26,34 @@ namespace NorsaVo.Droid
     /// Request code 1006 comes back to the activity's permission-result callback, and 1008 to its
     /// activity result from the exact-alarm settings screen.
     /// </summary>
-    const string recordAudioRermissionCode = Android.Manifest.Permission.RecordAudio;
+    const string recordAudioPermission = Android.Manifest.Permission.RecordAudio;
     //
     public const int REQUEST_SCHEDULE_EXACT_ALARM_PERMISSION = 1008;
-    const string exactAlarmPermissionCode = "android.permission.SCHEDULE_EXACT_ALARM";
+    const string exactAlarmPermission = "android.permission.SCHEDULE_EXACT_ALARM";
     //
     public bool HasRecordAudioPermission()
     {
       // Runtime permissions start at API 23. Non-TV devices never use the microphone, so both
       // cases count as granted.
       if (!MainActivity.IsTV || (int)Build.VERSION.SdkInt < 23) return true;
-      return HasPermission(recordAudioRermissionCode);
+      return HasPermission(recordAudioPermission);
     }
     //
     public bool ShouldShowRecordAudioPermissionRationale()
     {
       // The rationale is never shown where the permission counts as granted above.
       if (!MainActivity.IsTV || (int)Build.VERSION.SdkInt < 23) return false;
-      return ShouldShowRequestPermissionRationale(recordAudioRermissionCode);
+      return ShouldShowRequestPermissionRationale(recordAudioPermission);
     }
     //
     public void RequestRecordAudioPermission()
     {
       // Does nothing if the device is not a TV, the permission is already granted, or the API is
       // below 23.
-      if (MainActivity.IsTV && !HasPermission(recordAudioRermissionCode) &&
+      if (MainActivity.IsTV && !HasPermission(recordAudioPermission) &&
         (int)Build.VERSION.SdkInt >= 23)
       {
-        string[] permissions = { recordAudioRermissionCode };
+        string[] permissions = { recordAudioPermission };
         RequestPermission(permissions, REQUEST_RECORD_AUDIO_PERMISSION);
       }
     }
@@ -62,19 +62,19 @@ namespace NorsaVo.Droid
     {
       // Below API 31 exact alarms need no permission, so this reports true.
       if ((int)Build.VERSION.SdkInt < 31) return true;
-      return HasPermission(exactAlarmPermissionCode);
+      return HasPermission(exactAlarmPermission);
     }
     //
     public bool ShouldShowSheduleExactAlarmPermissionRationale()
     {
       if ((int)Build.VERSION.SdkInt < 31) return false;
-      return ShouldShowRequestPermissionRationale(exactAlarmPermissionCode);
+      return ShouldShowRequestPermissionRationale(exactAlarmPermission);
     }
     //
     public void RequestSheduleExactAlarmPermission()
     {
       // Does nothing if already granted or below API 31.
-      if (!HasPermission(exactAlarmPermissionCode) &&
+      if (!HasPermission(exactAlarmPermission) &&
         (int)Build.VERSION.SdkInt >= 31)
       {
         // A special-access permission: only its settings screen grants it, not a runtime request.

@@ -87,16 +87,16 @@ namespace NorsaVo.Droid
         PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
       // Fires 15 seconds early: a 20:00:00 start rings at 19:59:45.
-      long triggerAtMills = Misc.TimeToUtcMillis(stvReminder.Time.AddMilliseconds(-15000));
+      long triggerAtMillis = Misc.TimeToUtcMillis(stvReminder.Time.AddMilliseconds(-15000));
 
       // From API 23 the alarm also fires in Doze. From API 19 plain Set is inexact, so SetExact is
       // used. Below 19 Set is exact.
       if ((int)Build.VERSION.SdkInt >= 23)
-        alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, triggerAtMills, pendingIntent);
+        alarmManager.SetExactAndAllowWhileIdle(AlarmType.RtcWakeup, triggerAtMillis, pendingIntent);
       else if ((int)Build.VERSION.SdkInt >= 19)
-        alarmManager.SetExact(AlarmType.RtcWakeup, triggerAtMills, pendingIntent);
+        alarmManager.SetExact(AlarmType.RtcWakeup, triggerAtMillis, pendingIntent);
       else
-        alarmManager.Set(AlarmType.RtcWakeup, triggerAtMills, pendingIntent);
+        alarmManager.Set(AlarmType.RtcWakeup, triggerAtMillis, pendingIntent);
 
       return pendingIntent;
     }
@@ -210,8 +210,8 @@ namespace NorsaVo.Droid
         stopHandler.SendMessageDelayed(stopHandler.ObtainMessage(), 30000);
       });
       //
-      Services.SoundReminder separ = new Services.SoundReminder(startHandler);
-      separ.Play();
+      Services.SoundReminder soundReminder = new Services.SoundReminder(startHandler);
+      soundReminder.Play();
     }
     //
     private void StopSoundReminderService()

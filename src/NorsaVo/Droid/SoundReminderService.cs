@@ -183,7 +183,7 @@ namespace NorsaVo.Droid
 
         // One stream at a time. Loading is asynchronous, so playback cannot begin here and starts
         // from OnLoadComplete.
-        void IntializePlayer()
+        void InitializePlayer()
         {
             if ((int)Build.VERSION.SdkInt < 21)
             {
@@ -274,11 +274,11 @@ namespace NorsaVo.Droid
 
             mBuilder.AddAction(stopAction);
 
-            Notification not = mBuilder.Build();
+            Notification notification = mBuilder.Build();
 
             // Must be called soon after the service is started in the foreground, or the system
             // stops the service.
-            StartForeground(++messageId, not);
+            StartForeground(++messageId, notification);
         }
 
         // Three paths. Already playing: do nothing. Paused: resume the same stream. Otherwise:
@@ -296,7 +296,7 @@ namespace NorsaVo.Droid
             }
             else
             {
-                if (soundPool == null) { IntializePlayer(); return; }
+                if (soundPool == null) { InitializePlayer(); return; }
 
                 if (soundId > 0)
                 {
@@ -309,15 +309,15 @@ namespace NorsaVo.Droid
                     sTextToSpeech = new SimpleTextToSpeech(ApplicationContext);
 
                     // Request audio focus for playback
-                    var aAB = new AudioAttributesCompat.Builder()
+                    var audioAttributesBuilder = new AudioAttributesCompat.Builder()
                         .SetContentType(AudioAttributesCompat.ContentTypeMusic)
                         .SetUsage(AudioAttributesCompat.UsageMedia);
 
-                    var bAFR = new AudioFocusRequestCompat.Builder(AudioManagerCompat.AudiofocusGain)
-                        .SetAudioAttributes(aAB.Build())
+                    var audioFocusRequestBuilder = new AudioFocusRequestCompat.Builder(AudioManagerCompat.AudiofocusGain)
+                        .SetAudioAttributes(audioAttributesBuilder.Build())
                         .SetOnAudioFocusChangeListener(this);
 
-                    var focusResult = AudioManagerCompat.RequestAudioFocus(audioManager, audioFocusRequest = bAFR.Build());
+                    var focusResult = AudioManagerCompat.RequestAudioFocus(audioManager, audioFocusRequest = audioFocusRequestBuilder.Build());
                     // Playback continues even without focus; the failure is only logged.
                     if (focusResult != (int)AudioFocusRequest.Granted)
                     {
@@ -413,7 +413,7 @@ namespace NorsaVo.Droid
 
                     // After OnDestroy the pool is null. This only starts a new load, so streamId
                     // still refers to the old stream.
-                    if (soundPool == null) IntializePlayer();
+                    if (soundPool == null) InitializePlayer();
 
                     if (!IsPlaying)
                     {

@@ -33,15 +33,15 @@ namespace Sunny.Droid
             }
             if (e.NewElement != null)
             {
-                Element.Appearing += OnAppering;
+                Element.Appearing += OnAppearing;
             }
             if (e.OldElement != null)
             {
-                e.OldElement.Appearing -= OnAppering;
+                e.OldElement.Appearing -= OnAppearing;
             }
         }
 
-        void OnAppering(object sender, System.EventArgs args)
+        void OnAppearing(object sender, System.EventArgs args)
         {
             RequestFocus();
         }
@@ -51,7 +51,7 @@ namespace Sunny.Droid
             // Element can already be null here.
             if (Element != null)
             {
-                Element.Appearing -= OnAppering;
+                Element.Appearing -= OnAppearing;
             }
             base.Dispose(disposing);
         }

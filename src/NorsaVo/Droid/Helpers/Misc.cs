@@ -12,13 +12,13 @@ namespace NorsaVo.Droid.Helpers
         public static long TimeToUtcMillis(DateTime time)
         {
             DateTime utcTime = TimeZoneInfo.ConvertTimeToUtc(time);
-            var dmin = new DateTime(1970, 1, 1);
+            var epoch = new DateTime(1970, 1, 1);
 
             // Seconds from 0001-01-01 to 1970-01-01, 62135596800; 1970-01-01 00:00:01 UTC gives
             // 1000.
-            double utcMillis = (dmin - DateTime.MinValue).TotalSeconds;
+            double epochSeconds = (epoch - DateTime.MinValue).TotalSeconds;
 
-            var millis = utcTime.AddSeconds(-utcMillis).Ticks / 10000L;
+            var millis = utcTime.AddSeconds(-epochSeconds).Ticks / 10000L;
             return millis;
         }
 	}

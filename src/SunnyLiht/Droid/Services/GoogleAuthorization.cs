@@ -104,9 +104,9 @@ namespace SunnyLiht.Droid.Services
         }
 
         // Starts the sign-in process.
-        private async Task<GoogleAuthorizationInfo> StartGoogleSignIn(GoogleSignInClient mGoogleSignInClient)
+        private async Task<GoogleAuthorizationInfo> StartGoogleSignIn(GoogleSignInClient googleSignInClient)
         {
-            Android.Content.Intent signInIntent = mGoogleSignInClient.SignInIntent;
+            Android.Content.Intent signInIntent = googleSignInClient.SignInIntent;
             MainActivity.Current.StartActivityForResult(signInIntent, RC_SIGN_IN);
 
             // The await below ends only when OnActivityResult with RC_SIGN_IN sets a result, an
@@ -176,7 +176,7 @@ namespace SunnyLiht.Droid.Services
             }
             catch (Java.Lang.Exception ex)
             {
-                Log.Error("NorsaVo", $"GoogleAuthorization2.SilentSignIn.OnComplete() ERROR: '{ex.Message}'");
+                Log.Error("NorsaVo", $"GoogleAuthorization.SilentSignIn.OnComplete() ERROR: '{ex.Message}'");
                 OnSilentSignInFailure?.Invoke(ex.Message);
             }
         }
@@ -208,7 +208,7 @@ namespace SunnyLiht.Droid.Services
             }
             catch (Java.Lang.Exception ex)
             {
-                Log.Error("NorsaVo", $"GoogleAuthorization2.SignOut.OnComplete() ERROR: '{ex.Message}'");
+                Log.Error("NorsaVo", $"GoogleAuthorization.SignOut.OnComplete() ERROR: '{ex.Message}'");
                 OnSignOutFailure?.Invoke(ex.Message);
             }
         }
@@ -319,10 +319,10 @@ namespace SunnyLiht.Droid.Services
         /// </summary>
         public void AddSyncAccount()
         {
-            var googleSigInInfo = GetLastSigned();
-            if (googleSigInInfo != null)
+            var googleSignInInfo = GetLastSigned();
+            if (googleSignInInfo != null)
             {
-                var authName = googleSigInInfo.Email != null ? googleSigInInfo.Email : googleSigInInfo.DisplayName;
+                var authName = googleSignInInfo.Email != null ? googleSignInInfo.Email : googleSignInInfo.DisplayName;
                 NorsaVo.Droid.AppSync.AppSyncAccount.CreateSyncAccount(authName);
             }
         }
