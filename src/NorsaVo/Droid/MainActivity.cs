@@ -309,9 +309,9 @@ namespace NorsaVo.Droid
         {
             manager = (NotificationManager)Android.App.Application.Context.GetSystemService(Android.App.Application.NotificationService);
 
-            // 0x1A is API 26, from which notifications need a channel. Creating an existing
-            // channel again only updates its name and description.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 0x0001A) //Android 8.0 "O"
+            // From API 26 notifications need a channel. Creating an existing channel again only
+            // updates its name and description.
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 26) //Android 8.0 "O"
             {
                 Java.Lang.String channelName = new Java.Lang.String(defaultChannelName);
                 var channel = new NotificationChannel(defaultChannelId, channelName, NotificationImportance.Default)

@@ -19,7 +19,7 @@ namespace NorsaVo.Droid
         /// results to that method.
         /// </summary>
         public static readonly int REQUEST_OPEN_VOICE_DIALOG = 1004;
-        public static readonly int REQUEST_RECORD_AUDIO_PERMISSION = 1006;
+        public static readonly int REQUEST_RECORD_AUDIO_PERMISSION = Permissions.REQUEST_RECORD_AUDIO_PERMISSION;
         /// <summary>
         /// Static, so one recognition session exists per process. While it is set, new start
         /// requests get isUse, until StopSpeechToText clears it.
