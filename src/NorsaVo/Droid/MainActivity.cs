@@ -26,14 +26,12 @@ using NorsaVo.Views;
 using Xam.Forms.VideoPlayer.Android;
 using Xamarin.Forms.Platform.Android;
 using FormsControls.Droid;
-using Xamarin.Forms;
 using Xam.Droid.SimpleMediaPlayer;
 using Xam.Droid.Media3.SimpleExoPlayer;
 using SunnyLiht.Droid.Services;
 using NorsaVo.Droid.Services;
 using NorsaVo.Services;
 using Sunny.Droid;
-using Android.Runtime;
 
 [assembly: Dependency(typeof(NorsaVo.Droid.LocalNotificationManager))]
 namespace NorsaVo.Droid
@@ -429,9 +427,7 @@ namespace NorsaVo.Droid
         {
             DateTime utcTime = TimeZoneInfo.ConvertTimeToUtc(notifyTime);
             double epochDiff = (new DateTime(1970, 1, 1) - DateTime.MinValue).TotalSeconds;
-            long utcAlarmTimeInMillis = utcTime.AddSeconds(-epochDiff).Ticks / TimeSpan.TicksPerMillisecond;
-
-            return utcAlarmTimeInMillis;
+            return utcTime.AddSeconds(-epochDiff).Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         //Tap

@@ -89,15 +89,13 @@ namespace NorsaVo.Droid
       // Uses the foreground activity from Plugin.CurrentActivity. With no current activity this
       // dereferences null and throws.
       Activity activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
-      var result = activity.PackageManager.CheckPermission(permission, activity.PackageName) == Permission.Granted;
-      return result;
+      return activity.PackageManager.CheckPermission(permission, activity.PackageName) == Permission.Granted;
     }
     //
     bool ShouldShowRequestPermissionRationale(string permission)
     {
       Activity activity = Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity;
-      bool result = ActivityCompat.ShouldShowRequestPermissionRationale(activity, permission);
-      return result;
+      return ActivityCompat.ShouldShowRequestPermissionRationale(activity, permission);
     }
     //
     void RequestPermission(string[] permissions, int code)

@@ -204,8 +204,7 @@ namespace NorsaVo.Droid
       // SoundReminder gets this handler, and speech starts when a message is sent to it.
       Handler startHandler = new Handler((Message msg) =>
       {
-        string text = message;
-        speaker.Speak(text);
+        speaker.Speak(message);
         // через 30000 будет остановка
         stopHandler.SendMessageDelayed(stopHandler.ObtainMessage(), 30000);
       });

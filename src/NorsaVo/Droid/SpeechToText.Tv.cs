@@ -61,7 +61,7 @@ namespace NorsaVo.Droid
                     // Listeners
                     mVoiceBar.SetSearchBarListener(new Listeners.SearchBar.SearchBarListener()
                     {
-                        OnSearchQuerySubmitAction = new Action<string>(OnVoiceQuerySubmitAction)
+                        OnSearchQuerySubmitAction = OnVoiceQuerySubmitAction
                     });
 
                     mSpeechRecognizer = Android.Speech.SpeechRecognizer.CreateSpeechRecognizer(currentActivity);
@@ -69,14 +69,14 @@ namespace NorsaVo.Droid
 
                     mVoiceDialog.SetOnDismissListener(new Listeners.Dialog.OnDismissListener()
                     {
-                        OnDismissAction = new Action<Android.Content.IDialogInterface>(OnDismissVoiceDialog)
+                        OnDismissAction = OnDismissVoiceDialog
                     });
 
                     mPermissions = new Permissions();
 
                     mVoiceBar.SetPermissionListener(new Listeners.SearchBar.SearchBarPermissionListener()
                     {
-                        OnRequestAudioPermissionAction = new Action(OnRequestAudioPermission)
+                        OnRequestAudioPermissionAction = OnRequestAudioPermission
                     });
                 }
 

@@ -18,8 +18,7 @@ namespace Sunny.Droid
         /// </summary>
         public string GetExternalStorage()
         {
-            var _file = MainActivity.Current.GetExternalFilesDir(null);
-            return _file.Path;
+            return MainActivity.Current.GetExternalFilesDir(null).Path;
         }
     }
 }

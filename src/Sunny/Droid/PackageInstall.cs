@@ -45,8 +45,7 @@ namespace Sunny.Droid
 
                 var androidFile = new Java.IO.File(url);
                 Uri fileUri;
-                var targetVersion = Build.VERSION.SdkInt;
-                if (targetVersion >= BuildVersionCodes.N)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     fileUri = FileProvider.GetUriForFile(MainActivity.Current, MainActivity.Current.PackageName + ".fileProvider", androidFile);
                 }
@@ -81,7 +80,7 @@ namespace Sunny.Droid
                     return false;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -105,7 +104,7 @@ namespace Sunny.Droid
                             {
                                 _onPackageInstall?.Invoke(PackageInstallStatus.Success);
                             }
-                            catch (Exception e)
+                            catch (Exception)
                             {
                                 
                             }                            

@@ -141,7 +141,7 @@ namespace Sunny.Droid
                 tg = new ToneGenerator(Stream.NotificationDefault, 75);
                 tg.StartTone(Tone.CdmaAlertCallGuard, 200);
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
             finally

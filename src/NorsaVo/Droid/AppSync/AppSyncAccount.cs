@@ -55,10 +55,7 @@ namespace NorsaVo.Droid.AppSync
         public static Android.Accounts.Account GetSyncAccount()
         {
 
-            var c = mAccountManager.GetAccounts();
-            var res = c.Where(e => e.Type == ACCOUNT_TYPE).FirstOrDefault();
-
-            return res;
+            return mAccountManager.GetAccounts().Where(e => e.Type == ACCOUNT_TYPE).FirstOrDefault();
         }
 
         public static bool RemoveSyncAccount()

@@ -18,8 +18,7 @@ namespace NorsaVo.Droid.Helpers
             // 1000.
             double epochSeconds = (epoch - DateTime.MinValue).TotalSeconds;
 
-            var millis = utcTime.AddSeconds(-epochSeconds).Ticks / TimeSpan.TicksPerMillisecond;
-            return millis;
+            return utcTime.AddSeconds(-epochSeconds).Ticks / TimeSpan.TicksPerMillisecond;
         }
 	}
 }

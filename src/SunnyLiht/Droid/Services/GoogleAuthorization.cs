@@ -113,8 +113,7 @@ namespace SunnyLiht.Droid.Services
             // exception or a cancellation on this source.
             mSignInTaskCompletionSource = new TaskCompletionSource<GoogleAuthorizationInfo>();
 
-            var res = await mSignInTaskCompletionSource.Task;
-            return res;
+            return await mSignInTaskCompletionSource.Task;
         }
 
         /// <summary>
@@ -135,8 +134,7 @@ namespace SunnyLiht.Droid.Services
             GoogleSignInAccount account = GoogleSignIn.GetLastSignedInAccount(Android.App.Application.Context);
             if (account == null)
             {
-                var loginResult = await StartGoogleSignIn(mGoogleSignInClient);
-                return loginResult;
+                return await StartGoogleSignIn(mGoogleSignInClient);
             }
             else
             {
@@ -198,7 +196,6 @@ namespace SunnyLiht.Droid.Services
             {
                 if (task.IsSuccessful)
                 {
-                    var signInAccount = task.Result as GoogleSignInAccount;
                     OnSignOutSuccess?.Invoke();
                 }
                 else
@@ -222,7 +219,7 @@ namespace SunnyLiht.Droid.Services
                 return null;
             }
 
-            var authInfo = new GoogleAuthorizationInfo()
+            return new GoogleAuthorizationInfo()
             {
                 Id = account.Id,
                 DisplayName = account.DisplayName,
@@ -230,8 +227,6 @@ namespace SunnyLiht.Droid.Services
                 GivenName = account.GivenName,
                 Email = account.Email,
             };
-
-            return authInfo;
         }
 
         // Callback called from OnActivityResult of MainActivity
@@ -249,7 +244,6 @@ namespace SunnyLiht.Droid.Services
                             case Android.App.Result.Ok:
                                 {
                                     var signInAccount = task.Result as GoogleSignInAccount;
-                                    token = signInAccount.IdToken ?? token;
                                     // Keeps a code from an earlier sign-in when this result has
                                     // none, as with defGso.
                                     if (signInAccount.ServerAuthCode != null)
@@ -276,9 +270,7 @@ namespace SunnyLiht.Droid.Services
                                     if (!task.IsSuccessful)
                                     {
                                         Log.Error("NorsaVo", $"GoogleAuthorization.OnActivityResult(), error: '{task.Exception}'");
-                                        Throwable err = task.Exception;
-                                        var message = err.LocalizedMessage;
-                                        mSignInTaskCompletionSource?.SetException(new Exception(message));
+                                        mSignInTaskCompletionSource?.SetException(new Exception(task.Exception.LocalizedMessage));
                                     }
                                     else
                                     {
