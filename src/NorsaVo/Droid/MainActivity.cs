@@ -236,8 +236,8 @@ namespace NorsaVo.Droid
                     // Only the key release is forwarded, so one press triggers one action.
                     if (e.Action == KeyEventActions.Up)
                     {
-                        var d = DependencyService.Get<IDispatchHardwareKey>();
-                        d?.OnKeyUp(PhysKeyContentPage.KeyCode.Menu);
+                        var dispatchHardwareKey = DependencyService.Get<IDispatchHardwareKey>();
+                        dispatchHardwareKey?.OnKeyUp(PhysKeyContentPage.KeyCode.Menu);
                     }
                     // Both down and up are consumed, so the system never handles the Menu key
                     // itself. If no IDispatchHardwareKey is registered, the key is simply dropped.

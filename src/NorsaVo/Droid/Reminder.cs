@@ -56,9 +56,9 @@ namespace NorsaVo.Droid
     {
       string ticker = tvReminder.Name;
       string title = tvReminder.Name;
-      string tplt = Application.Context.GetString(Resource.String.tv_reminder);
+      string template = Application.Context.GetString(Resource.String.tv_reminder);
       // Start time is shown in local time, in short format.
-      string message = string.Format(tplt, tvReminder.Name, tvReminder.ChName, tvReminder.Time.ToLocalTime().ToShortTimeString());
+      string message = string.Format(template, tvReminder.Name, tvReminder.ChName, tvReminder.Time.ToLocalTime().ToShortTimeString());
       SimpleTvReminder stvReminder = new SimpleTvReminder() { Ticker=ticker, Title=title, Message=message, ChName=tvReminder.ChName, Time=tvReminder.Time };
       //
       PendingIntent pendingIntent = SetSimpleTvReminder(stvReminder);
